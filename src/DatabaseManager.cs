@@ -1,4 +1,3 @@
-using DRAROLIO.Jack.Mobile.Models;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -164,7 +163,7 @@ namespace DRAROLIO.Jack.Mobile
             if (ids == null)
                 return await Connection.Table<Sede>().ToListAsync();
             else
-                return await Connection.Table<Sede>().Where(i => ids.Contains(i.Id)).ToListAsync();
+                return await Connection.Table<Sede>().Where(i => Enumerable.Contains(ids, i.Id)).ToListAsync();
         }
 
         public async Task<Sede> GetSede(int codigo)
@@ -204,7 +203,7 @@ namespace DRAROLIO.Jack.Mobile
             if (ids == null)
                 return await Connection.Table<Programa>().ToListAsync();
             else
-                return await Connection.Table<Programa>().Where(i => ids.Contains(i.Id)).ToListAsync();
+                return await Connection.Table<Programa>().Where(i => Enumerable.Contains(ids, i.Id)).ToListAsync();
         }
 
         public async Task<Programa> GetPrograma(int codigo)

@@ -78,7 +78,7 @@ namespace DRAROLIO.Jack.Mobile
 		{
 			var request = new RestRequest("/api/momentos", Method.POST);
 			// The stream is read when the request is sent, so it must stay open until then.
-			request.AddFile(fileName, file.CopyTo, fileName);
+			request.AddFile(fileName, file.CopyTo, fileName, file.Length);
 			request.AddHeader("Content-Type", "multipart/form-data");
 			request.AddParameter("descripcion", descripcion, ParameterType.QueryString);
 

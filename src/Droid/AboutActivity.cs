@@ -14,7 +14,6 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
     using Java.Util;
 
-    using DRAROLIO.Jack.Core.Services.Responses;
 
     [Activity(ScreenOrientation = ScreenOrientation.Portrait, LaunchMode = Android.Content.PM.LaunchMode.SingleTop, Label = "Acerca de")]
     public class AboutActivity : BaseActivity

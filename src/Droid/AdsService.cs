@@ -55,7 +55,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         }
 
-        public static void InsertAdPlaceholders(System.Collections.Generic.List<Core.Services.Responses.Modulo> modulos, int lastIndex)
+        public static void InsertAdPlaceholders(System.Collections.Generic.List<Modulo> modulos, int lastIndex)
         {
             // Same spacing rule, applied to modules.
             for (var i = lastIndex + MIN_ITEMS_BETWEEN; i < modulos.Count; i += MIN_ITEMS_BETWEEN)
@@ -63,7 +63,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 if (rnd.NextDouble() <= DISPLAY_PROBABILITY)
                 {
                     // mod_codigoP "-2" marks the ad slot.
-                    modulos.Insert(i, new Core.Services.Responses.Modulo { mod_codigoP = "-2" });
+                    modulos.Insert(i, new Modulo { mod_codigoP = "-2" });
                     i++;
                 }
             }

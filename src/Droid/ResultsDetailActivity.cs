@@ -7,10 +7,7 @@ using Android.Support.V4.App;
 using Android.Widget;
 using Android.Net;
 using Newtonsoft.Json;
-using DRAROLIO.Jack.Core.Services.Responses;
 using System.Collections.Generic;
-using Actividad = DRAROLIO.Jack.Core.Services.Responses.Actividad;
-using Evidencia = DRAROLIO.Jack.Core.Services.Responses.Evidencia;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {
