@@ -4,10 +4,6 @@ using Android.Views;
 using Android.Widget;
 using Java.Lang;
 using Newtonsoft.Json;
-using DRAROLIO.Jack.Mobile.Droid.Code.AcompanamientoDocente;
-using DRAROLIO.Jack.Mobile.Droid.Code.DatosEstudiante;
-using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Graphics;
-using DRAROLIO.Jack.Mobile.Droid.Code.Settings;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {

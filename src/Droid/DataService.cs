@@ -1,10 +1,8 @@
-using DRAROLIO.Jack.Mobile.Droid.Database;
 using DRAROLIO.Jack.Mobile.Droid.WebServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static DRAROLIO.Jack.Mobile.Droid.Database.DatabaseManager;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {

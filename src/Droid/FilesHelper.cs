@@ -6,7 +6,6 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Database;
 using Android.Graphics;
-using Android.Hardware;
 using Android.Media;
 using Android.Net;
 using Android.OS;

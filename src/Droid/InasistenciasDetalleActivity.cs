@@ -10,15 +10,7 @@ using Android.Support.V4.View;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using DRAROLIO.Jack.Mobile.Droid.Code.AcompanamientoDocente;
-using DRAROLIO.Jack.Mobile.Droid.Code.DatosEstudiante;
-using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Graphics;
-using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Recycler;
 using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs;
-using DRAROLIO.Jack.Mobile.Droid.Code.Principal;
-using DRAROLIO.Jack.Mobile.Droid.Code.Settings;
-using DRAROLIO.Jack.Mobile.Droid.Source.Shared.Layout.DetalleEstudiante;
-using DRAROLIO.Jack.Mobile.Droid.Source.Shared.Layout.DetallesEstudiante;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {
@@ -67,7 +59,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             return base.OnOptionsItemSelected(item);
         }
 
-        public EvaluacionesActivity Evaluaciones
+        public CursosActivity Evaluaciones
         {
             get;
         }

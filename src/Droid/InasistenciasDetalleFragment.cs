@@ -12,14 +12,7 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using DRAROLIO.Jack.Mobile.Droid.Code.AcompanamientoDocente;
-using DRAROLIO.Jack.Mobile.Droid.Code.DatosEstudiante;
-using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Graphics;
-using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Recycler;
 using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs;
-using DRAROLIO.Jack.Mobile.Droid.Code.Settings;
-using DRAROLIO.Jack.Mobile.Droid.Source.Shared.Layout.DetalleEstudiante;
-using DRAROLIO.Jack.Mobile.Droid.Source.Shared.Layout.DetallesEstudiante;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {

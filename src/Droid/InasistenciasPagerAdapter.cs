@@ -7,8 +7,6 @@ using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using DRAROLIO.Jack.Mobile.Droid.Code.AcompanamientoDocente;
-using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Graphics;
 using DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs;
 
 namespace DRAROLIO.Jack.Mobile.Droid

@@ -7,6 +7,7 @@ using Android.Views;
 using Android.Widget;
 using Java.IO;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
+using Com.Edmodo.Cropper;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {

@@ -3,7 +3,6 @@ using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using DRAROLIO.Jack.Mobile.Droid.Control;
 using Android.Support.V4.View;
 using System;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Android.Views;
 using Android.Widget;
-using DRAROLIO.Jack.Mobile.Droid.Control;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {

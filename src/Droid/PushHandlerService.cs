@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Media;
-using Android.Media.Session;
 using Android.OS;
 using Android.Preferences;
 using Android.Support.V4.App;

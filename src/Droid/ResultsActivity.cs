@@ -3,7 +3,6 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Views;
 using Newtonsoft.Json;
-using DRAROLIO.Jack.Mobile.Droid.Control;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {

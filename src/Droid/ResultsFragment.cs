@@ -10,12 +10,9 @@ using Android.Text;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Appwidget;
 using Android.Content;
 
 using Newtonsoft.Json;
-using DRAROLIO.Galdatia.Mobile.Data.Entities;
-using DRAROLIO.Galdatia.Mobile.Data;
 using Android.Graphics;
 using Android.Net;
 
@@ -52,7 +49,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		{
 			this.RetainInstance = true;
 
-			this.service = new ResultsService(JackApplication.GaldatiaId);
+			this.service = new ResultsService(JackApplication.AplentId);
 		}
 
 		/// <summary>

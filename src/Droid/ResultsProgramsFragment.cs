@@ -10,8 +10,6 @@ using Android.Content;
 
 using Newtonsoft.Json;
 
-using DRAROLIO.Galdatia.Mobile.Data.Entities;
-using DRAROLIO.Galdatia.Mobile.Data;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {
@@ -39,7 +37,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		{
 			base.OnActivityCreated (savedInstanceState);
 
-			var service = new ResultsService(JackApplication.GaldatiaId);
+			var service = new ResultsService(JackApplication.AplentId);
 
 			service.GetDisponibilidadNotas().ContinueWith(t =>
 			{
@@ -117,7 +115,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		/// OverridePendingTransition is called both before and after Finish to suppress both
 		/// animations.
 		/// </summary>
-		void AbrirDetalle(Program programa, DRAROLIO.Galdatia.Mobile.Data.EstadoEstudiante estado , bool animation = false)
+		void AbrirDetalle(Program programa, EstadoEstudiante estado , bool animation = false)
 		{
 			var intent = new Intent(this.Activity, typeof(ResultsActivity));
 			intent.PutExtra("programa", JsonConvert.SerializeObject(programa));
@@ -136,7 +134,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			var prog = this.programs[position];
 			// An empty student state is passed, which has no pending flags set, so the grades load
 			// for the selected program.
-			this.AbrirDetalle(prog, new DRAROLIO.Galdatia.Mobile.Data.EstadoEstudiante(), true);
+			this.AbrirDetalle(prog, new EstadoEstudiante(), true);
 		}
 	}
 }

@@ -13,8 +13,6 @@ using Android.Widget;
 using Newtonsoft.Json;
 using Squareup.Picasso;
 
-using DRAROLIO.Galdatia.Mobile.Data;
-using DRAROLIO.Galdatia.Mobile.Shared.Resources;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {

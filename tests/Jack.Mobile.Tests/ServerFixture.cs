@@ -24,7 +24,8 @@ namespace Jack.Mobile.Tests
         public ServerFixture()
         {
             var home = Path.Combine(Path.GetTempPath(), "jack-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
+            // .NET gives the Personal folder as $HOME/Documents, and only when it exists.
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", home);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);

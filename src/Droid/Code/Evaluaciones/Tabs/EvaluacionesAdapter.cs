@@ -14,7 +14,7 @@ using Android.Text;
 using Android.Text.Style;
 
 using DRAROLIO.Jack.Mobile.Droid;
-using DRAROLIO.Jack.Mobile.Mobile.Code.App;
+using FragmentManager = Android.Support.V4.App.FragmentManager;
 
 namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 {

@@ -18,8 +18,6 @@ using Java.Lang;
 using Newtonsoft.Json;
 using RestSharp;
 
-using DRAROLIO.Jack.Dtos;
-using DRAROLIO.Jack.Business;
 
 using Plugin.Settings;
 using Settings = DRAROLIO.Jack.Mobile.Droid.Settings;

@@ -4,7 +4,6 @@ using Android.Graphics;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using DRAROLIO.Jack.Mobile.Things;
 
 namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 {
