@@ -6,19 +6,38 @@ using Xunit;
 namespace Jack.Mobile.Tests
 {
     /// <summary>
-    /// The app on the stand-in device against the server replacement, driven by the device's
-    /// typed commands and read off its screen.
+    /// A fresh stand-in device for each test, against the server replacement started in-process.
     /// </summary>
     [Collection("server")]
-    public class DeviceTests : IDisposable
+    public abstract class DeviceTest : IDisposable
     {
-        readonly Device device = new Device(Path.Combine(Path.GetTempPath(), "jack-device-" + Guid.NewGuid().ToString("N")));
+        protected readonly Device device = new Device(Path.Combine(Path.GetTempPath(), "jack-device-" + Guid.NewGuid().ToString("N")));
 
         public void Dispose()
         {
             device.Dispose();
         }
 
+        /// <summary>
+        /// Starts the app and signs in through the results gate of the home screen; returns the
+        /// screen the sign-in leads to.
+        /// </summary>
+        protected string SignIn(string user, string password = "jack123")
+        {
+            device.Start();
+            device.Run("click resultsFrameSec");
+            device.Run("type txtUsuario " + user);
+            device.Run("type txtContrasena " + password);
+            return device.Run("click btnLogin");
+        }
+    }
+
+    /// <summary>
+    /// The app on the stand-in device, driven by the device's typed commands and read off its
+    /// screen.
+    /// </summary>
+    public class DeviceTests : DeviceTest
+    {
         [Fact]
         public void The_splash_loads_the_customization_and_opens_the_alternate_home()
         {
