@@ -37,6 +37,7 @@ namespace AndroidHost
 
         public static string Help =>
             "commands: click <id>[#row] | type <id>[#row] <text> | check <id>[#row] on|off | select <id> <index or text> | item <id> <row>\n" +
+            "          swipe <pager id> left|right\n" +
             "          menu <title or id> | dialog <button or item> | back | up | start <Activity> [key=value ...] | push key=value ...\n" +
             "          network on|off | photo <file>|cancel | notification <n> | quit";
 
@@ -200,6 +201,15 @@ namespace AndroidHost
                     if (index < 0 && !int.TryParse(args[1], out index) || index < 0 || index >= s.Count)
                         return "no item '" + args[1] + "' in " + args[0];
                     s.SetSelection(index);
+                    return null;
+                }
+                case "swipe":
+                {
+                    // A finger moving left shows the next page, moving right the previous one.
+                    var args = rest.Split(' ');
+                    if (!(Find(args[0]) is Android.Support.V4.View.ViewPager pager) || args.Length < 2)
+                        return "usage: swipe <pager id> left|right";
+                    pager.SetCurrentItem(pager.CurrentItem + (args[1] == "left" ? 1 : -1), true);
                     return null;
                 }
                 case "item":
@@ -494,6 +504,11 @@ namespace AndroidHost
                 var state = view.ScreenState;
                 if (state != null)
                     sb.Append(' ').Append(state);
+                // Colours and badges set by code are what the person sees of a grade.
+                if (view is TextView text && text.TextColor != null)
+                    sb.Append(" color ").Append(text.TextColor);
+                if (view.Background != null && !(view.Background is Android.Graphics.Drawables.ColorDrawable))
+                    sb.Append(" background ").Append(view.Background.Source);
                 sb.Append('\n');
             }
         }

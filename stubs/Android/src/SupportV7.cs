@@ -476,7 +476,8 @@ namespace Android.Support.Design.Widget
                 Click += (s, e) => tab.Select();
             }
 
-            internal override string ScreenState => "\"" + tab.Text + "\"" + (tab.IsSelected ? " (selected)" : "");
+            // A custom view is drawn in place of the title, as on Android.
+            internal override string ScreenState => (tab.CustomView != null ? tab.CustomView.ScreenState : "\"" + tab.Text + "\"") + (tab.IsSelected ? " (selected)" : "");
         }
     }
 }

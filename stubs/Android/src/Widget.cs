@@ -51,7 +51,8 @@ namespace Android.Widget
 
         public void Append(Java.Lang.ICharSequence text) => SetText(this.text + text);
         public void Append(string text) => SetText(this.text + text);
-        public void SetTextColor(Color color) { }
+        public void SetTextColor(Color color) => TextColor = color;
+        internal Color? TextColor { get; private set; }
         public void SetTypeface(Typeface tf, TypefaceStyle style) { }
         public void SetRawInputType(InputTypes type) { }
 
