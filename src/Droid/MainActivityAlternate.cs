@@ -342,9 +342,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     // sections for a logged-out user.
                     Settings.AuthToken = null;
                     Finish();
-                    // After logout the home activity is picked from the "app_alt" resource, but
-                    // after login this activity always restarts itself.
-                    if (Resources.GetString(Resource.String.app_alt) == "Main") {
+                    // After logout the home activity is picked from the "Template" resource, as
+                    // the splash does, but after login this activity always restarts itself.
+                    if (Resources.GetString(Resource.String.Template) == "Main") {
                         StartActivity(typeof(MainActivity));
                     }
                     else

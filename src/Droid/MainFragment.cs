@@ -14,6 +14,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
     /// </summary>
     public class MainFragment : Fragment
     {
+        TextView tvGoodAvatar;
+
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
@@ -26,7 +28,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             View btnResultados = ret.FindViewById(Resource.Id.btnResultados);
 
             View btnMomentos = ret.FindViewById(Resource.Id.btnMomentos);
-            TextView tvGoodAvatar = ret.FindViewById<TextView>(Resource.Id.tvGoodAvatar);
+            tvGoodAvatar = ret.FindViewById<TextView>(Resource.Id.tvGoodAvatar);
 
             DisplayMetrics metrics = Resources.DisplayMetrics;
             // Height in pixels of the display area, e.g. 1184 on a 1920-pixel phone once system
@@ -47,18 +49,6 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 btnSedes.LayoutParameters.Height = buttonSizePixels;
                 btnProgramas.LayoutParameters.Height = buttonSizePixels;
                 btnMomentos.LayoutParameters.Height = buttonSizePixels;
-            }
-
-            // The badge is shown only for a positive unread count.
-            int totalUnread = Settings.NotificationsUnread;
-            if (totalUnread > 0)
-            {
-                tvGoodAvatar.Text = totalUnread.ToString();
-                tvGoodAvatar.Visibility = ViewStates.Visible;
-            }
-            else
-            {
-                tvGoodAvatar.Visibility = ViewStates.Gone;
             }
 
             btnResultados.Click += delegate
@@ -132,6 +122,24 @@ namespace DRAROLIO.Jack.Mobile.Droid
             };
          
             return ret;
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+
+            // The badge is shown only for a positive unread count; back from the news it is
+            // cleared.
+            int totalUnread = Settings.NotificationsUnread;
+            if (totalUnread > 0)
+            {
+                tvGoodAvatar.Text = totalUnread.ToString();
+                tvGoodAvatar.Visibility = ViewStates.Visible;
+            }
+            else
+            {
+                tvGoodAvatar.Visibility = ViewStates.Gone;
+            }
         }
 
         /// <summary>

@@ -24,6 +24,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             // layout.
             bool locationNotification = Intent.GetBooleanExtra("notification", false);
             this.RefreshNotification = locationNotification;
+            Settings.NotificationsUnread = 0;
             base.OnCreate(savedInstanceState);
         }
 

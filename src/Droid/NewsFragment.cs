@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
@@ -68,13 +69,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         /// <summary>
         /// The server's page 1 after the cached one was shown; it arrives off the UI thread and is
-        /// skipped while another page is loading.
+        /// skipped while another page is loading or once later pages are in, which it would drop.
         /// </summary>
         void NewsUpdated(List<News> news)
         {
             Activity.RunOnUiThread(() =>
             {
-                if (servicio.IsBusy)
+                if (servicio.IsBusy || servicio.LoadedItems.Count(n => n.Id != -2) > PaginationService<News>.PAGE_SIZE)
                     return;
                 servicio.SetInitialData(news);
                 AdsService.InsertAdPlaceholders(servicio, 0);

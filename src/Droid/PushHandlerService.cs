@@ -77,7 +77,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             var edit = prefs.Edit();
             edit.PutString("last_msg", msg.ToString());
             edit.Commit();
-
+            Settings.NotificationsUnread++;
 
             // Reads title and description straight from the extras; this line is reached even when
             // the earlier null check on intent failed.
@@ -109,9 +109,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
             var stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-            // The "app_alt" string resource picks which home activity becomes the back-stack
-            // parent, matching the layout the app was built with.
-            Type parentActivity = Resources.GetString(Resource.String.app_alt) == "Main" ? typeof(MainActivity) : typeof(MainActivityAlternate);
+            // The "Template" string resource picks which home activity becomes the back-stack
+            // parent, as it picks the home in the splash.
+            Type parentActivity = Resources.GetString(Resource.String.Template) == "Main" ? typeof(MainActivity) : typeof(MainActivityAlternate);
 
             stackBuilder.AddParentStack(Java.Lang.Class.FromType(parentActivity));
             stackBuilder.AddNextIntent(resultIntent);

@@ -47,9 +47,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
             set { AppSettings.AddOrUpdateValue(RolKey, value); }
         }
 
+        /// <summary>
+        /// Messages received since the news were last opened.
+        /// </summary>
         public static int NotificationsUnread
         {
             get { return AppSettings.GetValueOrDefault(NotificationsUnreadKey, 0); }
+            set { AppSettings.AddOrUpdateValue(NotificationsUnreadKey, value); }
         }
 
         public static bool PushClientRegistered
