@@ -16,7 +16,9 @@ namespace DRAROLIO.Jack.Mobile
         {
             var publicApplicationPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // The database file sits in the app's personal folder, which is private to the app.
-            Connection = new SQLiteAsyncConnection(System.IO.Path.Combine(publicApplicationPath, DB_FILE), false);
+            // Without FullMutex sqlite-net locks the connection for each call, so the transactions of
+            // two refreshes at once do not interleave.
+            Connection = new SQLiteAsyncConnection(System.IO.Path.Combine(publicApplicationPath, DB_FILE), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
             // The tables exist before the constructor returns, so every other method can assume
             // them.
             InitDatabase();
@@ -218,7 +220,10 @@ namespace DRAROLIO.Jack.Mobile
 
         public async Task InsertProgramas(List<Programa> programas)
         {
-            await Connection.InsertAllAsync(programas);
+            // Two refreshes at once (a campus asks for its programmes with the cached and the
+            // fresh campus) may both clear the table before either inserts, so a row already
+            // there is replaced.
+            await Connection.InsertAllAsync(programas, "OR REPLACE");
         }
 
         public async Task InsertOrUpdatePrograma(Programa item)

@@ -37,10 +37,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
         private ScrollView scroll;
 
         /// <summary>
-        /// Set false by the first web or e-mail tap; while true, each UpdateInfo call adds another
-        /// click handler.
+        /// The tap actions of the web, e-mail and phone rows; UpdateInfo replaces them, so each row
+        /// keeps one action, for the latest campus data.
         /// </summary>
-        private bool primeraVez = true;
+        private EventHandler webClick, emailClick, telefonoClick;
 
         public SedesDetalleFragment() { }
 
@@ -110,17 +110,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         url = "http://" + url;
                     }
 
-                    if (primeraVez)
+                    paginaWeb.Click -= webClick;
+                    webClick = delegate
                     {
-                        paginaWeb.Click += delegate
-                        {
-                            primeraVez = false;
-                            var uri = Android.Net.Uri.Parse(url);
-                            Intent intent = new Intent(Intent.ActionView);
-                            intent.SetData(uri);
-                            StartActivity(intent);
-                        };
-                    }
+                        var uri = Android.Net.Uri.Parse(url);
+                        Intent intent = new Intent(Intent.ActionView);
+                        intent.SetData(uri);
+                        StartActivity(intent);
+                    };
+                    paginaWeb.Click += webClick;
                 }
                 else
                 {
@@ -129,15 +127,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
                 if (!string.IsNullOrEmpty(sede.Email))
                 {
-                    if (primeraVez)
+                    email.Click -= emailClick;
+                    emailClick = delegate
                     {
-                        email.Click += delegate
-                        {
-                            primeraVez = false;
-                            Intent intent = new Intent(Intent.ActionSendto, Android.Net.Uri.FromParts("mailto", sede.Email, null));
-                            StartActivity(intent);
-                        };
-                    }
+                        Intent intent = new Intent(Intent.ActionSendto, Android.Net.Uri.FromParts("mailto", sede.Email, null));
+                        StartActivity(intent);
+                    };
+                    email.Click += emailClick;
                 }
                 else
                 {
@@ -145,12 +141,14 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 }
                 
                 if (!string.IsNullOrEmpty(sede.Telefono)) {
-                    telefono.Click += delegate
+                    telefono.Click -= telefonoClick;
+                    telefonoClick = delegate
                     {
                         Intent intent = new Intent(Intent.ActionDial);
                         intent.SetData(Android.Net.Uri.FromParts("tel", sede.Telefono, null));
                         StartActivity(intent);
                     };
+                    telefono.Click += telefonoClick;
                 }
                 else
                 {
