@@ -125,7 +125,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 							if (t.Exception != null)
 							{
-								throw t.Exception.InnerExceptions[0];
+								Toast.MakeText(this, "Ocurrió un error al generar la imagen", ToastLength.Short).Show();
+								mainLayout.Visibility = ViewStates.Gone;
+								cropLayout.Visibility = ViewStates.Visible;
+								return;
 							}
 
 							imageUri = t.Result;

@@ -237,9 +237,12 @@ namespace Jack.Mobile.Tests
             Assert.Equal(10, service.LoadedItems.Count);
             Assert.True(service.CanLoadMore);
 
-            await service.LoadMoreItems();
-            Assert.Equal(15, service.LoadedItems.Count);
+            // Other tests may have added moments: page until a short page ends it.
+            for (var i = 0; i < 5 && service.CanLoadMore; i++)
+                await service.LoadMoreItems();
             Assert.False(service.CanLoadMore);
+            Assert.True(service.LoadedItems.Count > 10);
+            Assert.Equal(service.LoadedItems.Count, service.LoadedItems.Select(m => m.mom_consecutivoP).Distinct().Count());
 
             await service.Refresh();
             Assert.Equal(10, service.LoadedItems.Count);
