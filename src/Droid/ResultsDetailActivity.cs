@@ -96,10 +96,11 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
                 var panel = view.FindViewById<LinearLayout>(Resource.Id.actividadesCuerpo);
                 var header = view.FindViewById<RelativeLayout>(Resource.Id.unidadHeader);
-                // Only the first unit starts expanded.
+                // Only the first unit starts expanded, with the opened arrow.
                 if(i++ == 0)
                 {
                     panel.Visibility = ViewStates.Visible;
+                    header.FindViewById<ImageView>(Resource.Id.indicator_evidence).SetImageResource(Resource.Drawable.header_arrow);
                 }
 
                 // Maps each header to its body so the click handler can find the panel to toggle.
@@ -186,14 +187,16 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 // returns 0 when no resource has that name.
                 var color = this.Resources.GetIdentifier("nota_" + (evidencia.EstiloAprobacion ?? "").Replace("-", "_").ToLower(), "color", this.Activity.PackageName);
 
-                // The badge name instead replaces spaces with '_'. For example, "Aprobado Alto"
-                // gives badge_nota_aprobado_alto.
-                var indicator = this.Resources.GetIdentifier("badge_nota_" + (evidencia.EstiloAprobacion ?? "").Replace(" ", "_").ToLower(), "drawable", this.Activity.PackageName);
+                // The badge name is built the same way: badge_nota_aprobado_alto.
+                var indicator = this.Resources.GetIdentifier("badge_nota_" + (evidencia.EstiloAprobacion ?? "").Replace("-", "_").ToLower(), "drawable", this.Activity.PackageName);
 
                 score.SetBackgroundResource(indicator);
 
                 score.Text = evidencia.evi_estado + " - " + evidencia.PorcentajeFormat; 
-                score.SetTextColor(this.Resources.GetColor(color));
+                if (color != default(int))
+                {
+                    score.SetTextColor(this.Resources.GetColor(color));
+                }
 
                 root.AddView(evidenciaLayout);
             }

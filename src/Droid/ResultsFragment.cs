@@ -120,10 +120,20 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			}
 			else
 			{
-				// Runs off the UI thread. Touching t.Result rethrows if the request faulted, and
+				// Runs off the UI thread. A failed request shows its toast and closes the screen, and
 				// IsAdded guards against a fragment that has already been detached.
 				this.service.GetPeriodos(this.Programa).ContinueWith(t =>
 				{
+					if (t.Exception != null)
+					{
+						var mensaje = t.Exception.InnerException.Message;
+						this.Activity.RunOnUiThread(() =>
+						{
+							Toast.MakeText(this.Activity, mensaje.Contains("conexión a internet") ? mensaje : "Ocurrió un error al cargar el periodo", ToastLength.Long).Show();
+							this.Activity.Finish();
+						});
+						return;
+					}
 					this.periodos = t.Result;
 					if (IsAdded)
 					{
@@ -173,12 +183,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		{
 			LoadPeriodoAsync().ContinueWith(t =>
 			{
-				// Errors are only reported as toasts. A message about the internet connection is
-				// shown as it is, and any other error gets a generic text.
+				// Errors are reported as toasts and the content shows again. A message about the
+				// internet connection is shown as it is, and any other error gets a generic text.
 				if (t.Exception != null)
 				{
 					this.Activity.RunOnUiThread(() =>
 					{
+						this.ToggleLoading(false);
 						if(t.Exception.InnerException.Message.Contains("conexión a internet"))
 						{
 							Toast.MakeText(this.Activity, t.Exception.InnerException.Message, ToastLength.Long).Show();
