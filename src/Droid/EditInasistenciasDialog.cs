@@ -192,11 +192,16 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							info.Datos[indiceEstudiante][indiceColumna].ActualizadoPor = info.Usuario;
 							info.Datos[indiceEstudiante][indiceColumna].FechaActualizacion = DateTime.Now;
 
-							// The screen is redrawn on the UI thread once the dialog is closed.
+							// The screen is redrawn on the UI thread once the dialog is closed: the
+							// grades pager, which passes no tab, redraws its pages.
 							Activity.RunOnUiThread(() =>
 							{
+								var detalle = Activity as EvaluacionesDetalleActivity;
 								Dismiss();
-								fragmentObs.CargarEstudianteInasistencia(info, indiceEstudiante, indiceColumna, Parent);
+								if (detalle != null)
+									detalle.Update(info, "Inicial");
+								else
+									fragmentObs.CargarEstudianteInasistencia(info, indiceEstudiante, indiceColumna, Parent);
 							});
 						}
 					});

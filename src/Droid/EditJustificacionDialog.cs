@@ -258,13 +258,16 @@ namespace DRAROLIO.Jack.Mobile.Droid
                       this.info.Datos[indiceEstudiante][indiceColumna].FechaActualizacion = DateTime.Now;
                       Activity.RunOnUiThread(() =>
                   {
+                      var detalle = Activity as EvaluacionesDetalleActivity;
                       Dismiss();
 
 
 
                       // esAsistencia picks which fragment to reload; the other fragment reference
-                      // may be null.
-                      if (!esAsistencia)
+                      // may be null. The grades pager passes neither and redraws its pages.
+                      if (detalle != null)
+                          detalle.Update(info, "Asistencia");
+                      else if (!esAsistencia)
                           FragmentAsistencia.CargarEstudiante(info, indiceEstudiante, indiceColumna, true);
                       else
                           Fragment.CargarEstudiante(info, indiceEstudiante, indiceColumna);

@@ -219,11 +219,16 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							info.Datos[indiceEstudiante][indiceColumna].FechaActualizacion = DateTime.Now;
 
 							// The grid is only touched from the UI thread, after the dialog is
-							// closed, to redraw this student's cell.
+							// closed, to redraw this student's cell; opened from the grades pager,
+							// which passes no tab, the pager's pages are redrawn instead.
 							Activity.RunOnUiThread(() =>
 							{
+								var detalle = Activity as EvaluacionesDetalleActivity;
 								Dismiss();
-								FragmentNota.CargarEstudianteNota(info, indiceEstudiante, indiceColumna, RootView, Parent);
+								if (detalle != null)
+									detalle.Update(info, "Inicial");
+								else
+									FragmentNota.CargarEstudianteNota(info, indiceEstudiante, indiceColumna, RootView, Parent);
 							});
 						}
 					});

@@ -197,10 +197,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							info.Datos[indiceEstudiante][indiceColumna].ActualizadoPor = info.Usuario;
 							info.Datos[indiceEstudiante][indiceColumna].FechaActualizacion = DateTime.Now; ;
 
+							// From the grades pager, which passes no tab, the pages are redrawn.
 							Activity.RunOnUiThread(() =>
 							{
+								var detalle = Activity as EvaluacionesDetalleActivity;
 								Dismiss();
-								fragmentObs.CargarEstudianteObservacion(info, indiceEstudiante, indiceColumna, Parent);
+								if (detalle != null)
+									detalle.Update(info, "Inicial");
+								else
+									fragmentObs.CargarEstudianteObservacion(info, indiceEstudiante, indiceColumna, Parent);
 							});
 						}
 					});

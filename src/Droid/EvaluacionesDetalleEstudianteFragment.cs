@@ -61,6 +61,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             observaciones = view.FindViewById<TextView>(Resource.Id.observaciones);
 
             btnObservaciones = view.FindViewById<ImageView>(Resource.Id.btnObservaciones);
+            detalleNotas = view.FindViewById(Resource.Id.detalleNotas);
             detalleAsistencia = view.FindViewById(Resource.Id.detalleAsistencia);
 
             btnObservaciones.Click += delegate
@@ -263,9 +264,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         if (datoNota.Valor != null)
                         {
                             vNota.Text = String.Format("{0:" + info.FormatoNotas.Replace("#", "0") + "}", datoNota.Valor);
-                            // Grades below NotaMinimaAprobacion are shown in red. Valor must be a
-                            // boxed double for this cast.
-                            if ((double)datoNota.Valor < info.NotaMinimaAprobacion)
+                            // Grades below NotaMinimaAprobacion are shown in red. A whole number
+                            // arrives as a long, hence Convert rather than a cast.
+                            if (Convert.ToDouble(datoNota.Valor) < info.NotaMinimaAprobacion)
                                 vNota.SetTextColor(Resources.GetColor(Resource.Color.jack_red));
                         }
 

@@ -97,7 +97,6 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
         {
             ColumnaEvaluacion columna;
             DatoEvaluacion datoNota;
-            TextView vNota;
             SpannableString textoPorcentaje;
             EvaluacionesViewHolder vh;
             EvaluacionesAgrupadasViewHolder vhAgrup;
@@ -121,7 +120,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                         // Encabezado[0] holds top-level titles, [1] holds sub-item titles, and the
                         // last row holds the percentage text.
                         vhAgrup.vConceptoAgrup.Text = info.Encabezado [0].Celdas [indexCurrentColumn].Titulo + " ";
-                        rootView.FindViewById<LinearLayout> (Resource.Id.containerDetailGeneral).AddView (vhAgrup.viewAgrup);
+                        currentParent.FindViewById<LinearLayout> (Resource.Id.containerDetailGeneral).AddView (vhAgrup.viewAgrup);
                         this.currentParent = (ViewGroup)vhAgrup.viewAgrup;
                     }
 
@@ -161,7 +160,8 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                             View paramView = (actividad.LayoutInflater.Inflate (Resource.Layout.lista_cortes_evaluaciones_detalladas, currentParent, false));
                             TextView vConcepto = paramView.FindViewById<TextView> (Resource.Id.vConceptoDetalle);
                             TextView vPorcentaje = paramView.FindViewById<TextView> (Resource.Id.vPorcentajeDetalle);
-                            vNota = paramView.FindViewById<TextView> (Resource.Id.vNotaDetalle);
+                            // Declared per row, so each row's click reads its own tag.
+                            TextView vNota = paramView.FindViewById<TextView> (Resource.Id.vNotaDetalle);
                             TextView viewComentarios = paramView.FindViewById<TextView> (Resource.Id.vComentarios);
                             // The row is tagged with the student code so the edit dialog receives
                             // a row that identifies the student.

@@ -168,6 +168,9 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                             if (itemColumn.Id == columnasParametros.First().IdRelacion)
                             {
                                 columnas.Add(itemColumn);
+                                // The table is cached on the activity, so a redraw starts the
+                                // children afresh rather than adding them twice.
+                                itemColumn.hijos.Clear();
                                 itemColumn.hijos.AddRange(columnasParametros);
                                 columnasParametros.Clear();
                             }
@@ -268,7 +271,9 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
             var estudiante = info.Estudiantes[indiceEstudiante].per_codigoP;
 
             TextView nombre = paramView.FindViewById<TextView>(Resource.Id.nombre);
-            TextView nota = paramView.FindViewById<TextView>(Resource.Id.nota);
+            // The adapter binds a grade inside a group to vNotaDetalle and a top-level one to
+            // custom_notes_note.
+            TextView nota = paramView.FindViewById<TextView>(info.Columnas[indiceColumna].IdRelacion != null ? Resource.Id.vNotaDetalle : Resource.Id.custom_notes_note);
             TextView porcentaje = paramView.FindViewById<TextView>(Resource.Id.porcentaje);
             paramView.Tag = info.Estudiantes[indiceEstudiante].per_codigoP;
 
@@ -276,7 +281,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
             if (dato.Valor != null)
             {
                 nota.Text = string.Format("{0:" + info.FormatoNotas.Replace("#", "0") + "}", dato.Valor);
-                if ((double)dato.Valor < (double?)info.NotaMinimaAprobacion)
+                if (Convert.ToDouble(dato.Valor) < (double?)info.NotaMinimaAprobacion)
                 {
                     nota.SetTextColor(Resources.GetColor(Resource.Color.red));
                 }
@@ -329,8 +334,9 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
             {
 
 
-                // The cast requires the Promedio value to be a boxed double or null.
-                promedioValue = (double?)info.Datos[indiceEstudiante][info.Columnas.IndexOf(colProm)].Valor;
+                // A whole number arrives as a long, so it is converted rather than cast.
+                var valorPromedio = info.Datos[indiceEstudiante][info.Columnas.IndexOf(colProm)].Valor;
+                promedioValue = valorPromedio == null ? (double?)null : Convert.ToDouble(valorPromedio);
             }
 
 
