@@ -66,7 +66,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             DatoEvaluacion dato = info.Datos[position][indiceColumna];
             item.Tag = estudiante.per_codigoP;
             switchs.Tag = position;
-            indice.Text = info.Datos[position][1].Valor.ToString();
+            indice.Text = info.Datos[position][0].Valor.ToString();
             nombreEstudiante.Text = estudiante.per_nombre_completo;
 
             // A session with no value counts as attended; "AsistenciaJustificacion" values read

@@ -211,7 +211,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
                                     {
                                         // The adapter switch means present when checked, while the
                                         // saved value is the absence flag, so the value is
-                                        // inverted.
+                                        // inverted. A present mark never cancels, whatever an
+                                        // earlier declined check left in estaCancelado.
+                                        estaCancelado = false;
                                         ActualizarAsistencia(info, indexHorario, indiceEstudiante, !isCheked);
                                         return;
                                     }
@@ -267,10 +269,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
                                                                switchs.Checked = true;
                                                            });
 
-                                                           // The ref arguments only pass the current values to
-                                                           // AlertCancel; later changes it makes cannot reach
-                                                           // these captured locals.
-                                                           alert.SetOnCancelListener(new Code.Utils.AlertCancel(this.Activity, switchs, ref checkeado, ref esCancelar));
+                                                           // Cancelling the dialog resets the flags as Cancelar does.
+                                                           alert.SetOnCancelListener(new Code.Utils.AlertCancel(this.Activity, switchs, () => { checkeado = false; esCancelar = true; }));
                                                            alert.SetCancelable(true);
                                                            alert.Show();
                                                        }
@@ -588,8 +588,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
             DatoEvaluacion info = infoAsistencia.Datos[indiceEstudiante][indiceColumna];
 
             item.Tag = key;
-            // Column 1 of each data row holds the number shown beside the student.
-            indice.Text = infoAsistencia.Datos[indiceEstudiante][1].Valor.ToString();
+            // Column 0 of each data row holds the number shown beside the student.
+            indice.Text = infoAsistencia.Datos[indiceEstudiante][0].Valor.ToString();
 
             object dato = info.Valor;
 
@@ -632,6 +632,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     }
                     else
                     {
+                        containerMotivo.Visibility = ViewStates.Gone;
                         borde.Visibility = ViewStates.Gone;
                         agregarMotivo.Visibility = ViewStates.Gone;
                     }

@@ -13,17 +13,17 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Utils
     {
         private readonly Activity _activity;
         private SwitchCompat switchs;
+        private Action cancelar;
 
         /// <summary>
-        /// The ref arguments only reset the caller's flags at construction (checkeado false,
-        /// esCancelar true); later changes to the caller's variables are not seen here.
+        /// cancelar resets the caller's flags (checkeado false, esCancelar true) when the dialog is
+        /// cancelled, so the switch turned back on is not saved.
         /// </summary>
-        public AlertCancel(Activity activity, SwitchCompat sw, ref bool checkeado, ref bool esCancelar)
+        public AlertCancel(Activity activity, SwitchCompat sw, Action cancelar)
         {
             this._activity = activity;
             this.switchs = sw;
-            checkeado = false;
-            esCancelar = true;
+            this.cancelar = cancelar;
         }
 
         /// <summary>
@@ -31,6 +31,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Utils
         /// </summary>
         public void OnCancel(IDialogInterface dialog)
         {
+            this.cancelar();
             this.switchs.Checked = true;
         }
     }

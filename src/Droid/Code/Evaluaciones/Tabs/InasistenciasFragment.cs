@@ -183,19 +183,20 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                                                 });
                                                 return;
                                             }
-                                            // Stored in a field so that ActualizarAsistencia can
-                                            // mark the student as cancelled after the save
-                                            // succeeds.
-                                            estaCancelado = t.Result;
+                                            // Stored in the field only once the teacher accepts,
+                                            // so that ActualizarAsistencia marks the student as
+                                            // cancelled after that save alone.
+                                            var cancelaCurso = t.Result;
                                             Activity.RunOnUiThread(() =>
                                             {
-                                                if (estaCancelado)
+                                                if (cancelaCurso)
                                                 {
                                                     var alerta = new Android.Support.V7.App.AlertDialog.Builder(Activity);
                                                     alerta.SetTitle("Cancelación por Inasistencia");
                                                     alerta.SetMessage("Al ingresar esta inasistencia se le cancelará el curso al estudiante ¿Desea Continuar?");
                                                     alerta.SetPositiveButton("Aceptar", (sender2, args) =>
                                                     {
+                                                        estaCancelado = true;
                                                         ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isCheked);
                                                     });
                                                     alerta.SetNegativeButton("Cancelar", (sender2, args) =>
@@ -205,10 +206,8 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                                                         switchs.Checked = true;
                                                     });
                                                     alerta.SetCancelable(true);
-                                                    // The flags are passed by ref into the constructor;
-                                                    // whether AlertCancel can change these locals later
-                                                    // depends on code not shown here.
-                                                    alerta.SetOnCancelListener(new AlertCancel(Activity, switchs, ref checkeado, ref esCancelar));
+                                                    // Cancelling the dialog resets the flags as Cancelar does.
+                                                    alerta.SetOnCancelListener(new AlertCancel(Activity, switchs, () => { checkeado = false; esCancelar = true; }));
                                                     alerta.Show();
                                                 }
                                                 else
