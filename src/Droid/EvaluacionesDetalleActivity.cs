@@ -1,3 +1,4 @@
+using System;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -40,6 +41,27 @@ namespace DRAROLIO.Jack.Mobile.Droid
             viewPager = FindViewById<ViewPager>(Resource.Id.viewpagerEvaluaciones);
             var progressBar = FindViewById<ProgressBar>(Resource.Id.progressBar);
 
+            CargarNotas(() =>
+            {
+                if (info.Estudiantes.Count == 0)
+                {
+                    Toast.MakeText(this, "El curso actual no tiene estudiantes activos en el momento", ToastLength.Long).Show();
+                    Finish();
+                    return;
+                }
+
+                progressBar.Visibility = ViewStates.Gone;
+                viewPager.Adapter = new EvaluacionesPagerAdapter(SupportFragmentManager, info.Estudiantes.Count);
+                InvalidateOptionsMenu();
+            });
+        }
+
+        /// <summary>
+        /// Fetches the group's "Inicial" table into info and then runs cargada on the UI thread; a
+        /// failure says so and closes the screen.
+        /// </summary>
+        void CargarNotas(Action cargada)
+        {
             new EvaluacionesService(JackApplication.AplentId).GetTablaEvaluacion(planAcademico, "Inicial", Settings.IdSesion).ContinueWith(t =>
             {
                 RunOnUiThread(() =>
@@ -59,10 +81,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     info = t.Result;
                     info.IdSesion = Settings.IdSesion;
                     info.plaaca_consecutivoP = planAcademico;
-
-                    progressBar.Visibility = ViewStates.Gone;
-                    viewPager.Adapter = new EvaluacionesPagerAdapter(SupportFragmentManager, info.Estudiantes.Count);
-                    InvalidateOptionsMenu();
+                    cargada();
                 });
             });
         }
@@ -136,12 +155,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
         }
 
         /// <summary>
-        /// From the attendance view Back returns to the grades.
+        /// From the attendance view Back returns to the grades, fetched again since the attendance
+        /// changes their absence totals.
         /// </summary>
         public override void OnBackPressed()
         {
             if (vistaActual == "Asistencia" && viewPager.Adapter != null)
-                Update(info, "Inicial");
+                CargarNotas(() => Update(info, "Inicial"));
             else
                 base.OnBackPressed();
         }

@@ -193,9 +193,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         var datoInasistencia = info.Datos[indiceEstudiante][i];
                         inasistencias.Text = info.Datos[indiceEstudiante][i].Valor.ToString();
 
-                        if (datoInasistencia.Editable && !info.Cerrado)
-                            inasistencias.Tag = i;
-                        else if (!info.InasistenciaDetallada)
+                        // A save can lock the cell (a cancelled student), so the Tag is cleared.
+                        inasistencias.Tag = datoInasistencia.Editable && !info.Cerrado ? (Java.Lang.Object)i : null;
+                        if (inasistencias.Tag == null && !info.InasistenciaDetallada)
                             inasistencias.Background = null;
                         
                         break;

@@ -142,7 +142,8 @@ namespace DRAROLIO.Jack.Server
                 if (indice < 0 || indice >= columnas.Count)
                     throw new SolicitudInvalidaException(400, "La columna " + indice + " no existe en la vista " + vista + ".");
                 var columna = columnas[indice];
-                var actual = Celda(grupo, estudiante, columna);
+                var antes = columnas.Select(c => Celda(grupo, estudiante, c)).ToList();
+                var actual = antes[indice];
                 if (!actual.Editable)
                     throw new SolicitudInvalidaException(400, actual.JustificacionEditable ?? "La columna no es modificable.");
 
@@ -184,14 +185,18 @@ namespace DRAROLIO.Jack.Server
                     item2.Add(new object[] { fila, porcentaje });
                 }
 
+                // The edited cell, its recomputed cells, and each cell whose editability the save
+                // changed (every cell of a student it cancelled).
                 item1.Add(new object[] { fila, indice, Valor(grupo, estudiante, columna), Celda(grupo, estudiante, columna).Editable });
                 for (var i = 0; i < columnas.Count; i++)
                 {
                     var otra = columnas[i].Definicion;
+                    var despues = Celda(grupo, estudiante, columnas[i]);
                     if ((otra.Tipo == "PromedioParametro" && otra.Id == columna.Definicion.IdRelacion)
                         || (otra.Tipo == "Promedio" && columna.Definicion.Tipo == "ParametroEvaluacion")
-                        || (otra.Tipo == "InasistenciasAcumuladas" && cambiaInasistencias && i != indice))
-                        item1.Add(new object[] { fila, i, Valor(grupo, estudiante, columnas[i]) });
+                        || (otra.Tipo == "InasistenciasAcumuladas" && cambiaInasistencias && i != indice)
+                        || (i != indice && antes[i].Editable != despues.Editable))
+                        item1.Add(new object[] { fila, i, despues.Valor, despues.Editable });
                 }
             }
             return new { Item1 = item1, Item2 = item2 };

@@ -92,6 +92,43 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public void Back_from_the_attendance_view_counts_the_recorded_absence()
+        {
+            Abrir(0, "Notas del curso");
+            device.Run("swipe viewpagerEvaluaciones left");
+            device.Run("click inasistencias");
+            device.Run("check switchAsistencia#1 off");
+            Assert.Contains("inasistencias (TextView) \"1\"", device.Run("back"));
+
+            device.Run("click inasistencias");
+            device.Run("check switchAsistencia#1 on");
+            device.Run("back");
+        }
+
+        [Fact]
+        public void A_save_that_cancels_the_student_locks_her_cells_at_once()
+        {
+            // Isabella has 7 of the 8 absences that cancel; no other test uses her.
+            Abrir(1, "Notas del curso");
+            device.Run("swipe viewpagerEvaluaciones left");
+            device.Run("click inasistencias");
+            device.Run("type editarNotaEdtNota 8");
+            var screen = device.Run("click dialogBtnGuardar");
+            Assert.Contains("vNota#0 (TextView) \"2.8\" color #FFC62828\n", screen);
+            Assert.DoesNotContain("dialog:", device.Run("click inasistencias"));
+        }
+
+        [Fact]
+        public void A_group_without_students_closes_the_grades_pager()
+        {
+            SignIn("elena.rios");
+            device.Run("item listaCursos 0");
+            var screen = device.Run("dialog Notas del curso");
+            Assert.Contains("toast: El curso actual no tiene estudiantes activos en el momento", screen);
+            Assert.Contains("== CursosActivity", screen);
+        }
+
+        [Fact]
         public void A_saved_grade_redraws_its_group_average_and_audit_line()
         {
             Abrir(0, "Notas del curso");
