@@ -96,9 +96,13 @@ namespace DRAROLIO.Jack.Mobile
             return client;
         }
 
+        /// <summary>
+        /// No status code means no answer came; an error status whose body is not the expected
+        /// type leaves ResponseStatus at Error too, and gives the server's message.
+        /// </summary>
         static void Check(IRestResponse response)
         {
-            if (response.ResponseStatus != ResponseStatus.Completed)
+            if (response.ResponseStatus != ResponseStatus.Completed && response.StatusCode == 0)
                 throw new Exception(ConnectionErrorMessage, response.ErrorException);
             if (!response.IsSuccessful)
                 throw new Exception(ErrorMessage(response));

@@ -53,12 +53,15 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
-        public async Task A_missing_programme_throws_the_servers_message()
+        public async Task An_error_answer_throws_the_servers_message_for_one_object_or_a_list()
         {
             var ex = await Assert.ThrowsAsync<Exception>(() => new ProgramasService(Aplent).GetPrograma(999));
+            await SignIn("marta.quintero");
+            var lista = await Assert.ThrowsAsync<Exception>(() => new EvaluacionesService(Aplent).GetEstudiantesNoFormalizados(999));
 
             Assert.DoesNotContain("conexión a internet", ex.Message);
             Assert.False(string.IsNullOrEmpty(ex.Message));
+            Assert.Equal("El grupo no existe o no está asignado al docente.", lista.Message);
         }
 
         [Fact]
