@@ -19,6 +19,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         ProgressBar progress;
         PaginationService<News> servicio;
         NewsAdapter adapter;
+        bool recargar;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -43,6 +44,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         {
             if (servicio.IsBusy)
                 return;
+            recargar &= !refrescar;
 
             int ultimo = refrescar ? 0 : servicio.LoadedItems.Count;
             try
@@ -65,18 +67,25 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 listaNoticias.SetAdapter(adapter);
             else
                 adapter.NotifyDataSetChanged();
+            if (recargar)
+                CargarNoticias(true);
         }
 
         /// <summary>
-        /// The server's page 1 after the cached one was shown; it arrives off the UI thread and is
-        /// skipped while another page is loading or once later pages are in, which it would drop.
+        /// The server's page 1 after the cached one was shown; it arrives off the UI thread. Pages
+        /// loaded or loading after the cached one may repeat or miss its items, so then the list
+        /// is loaded again from the server, at once or when the page under way is in.
         /// </summary>
         void NewsUpdated(List<News> news)
         {
             Activity.RunOnUiThread(() =>
             {
                 if (servicio.IsBusy || servicio.LoadedItems.Count(n => n.Id != -2) > PaginationService<News>.PAGE_SIZE)
+                {
+                    recargar = true;
+                    CargarNoticias(true);
                     return;
+                }
                 servicio.SetInitialData(news);
                 AdsService.InsertAdPlaceholders(servicio, 0);
                 adapter.NotifyDataSetChanged();

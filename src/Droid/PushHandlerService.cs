@@ -109,11 +109,11 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
             var stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-            // The "Template" string resource picks which home activity becomes the back-stack
-            // parent, as it picks the home in the splash.
+            // The "Template" string resource picks which home activity goes under the news on the
+            // back stack, as it picks the home in the splash.
             Type parentActivity = Resources.GetString(Resource.String.Template) == "Main" ? typeof(MainActivity) : typeof(MainActivityAlternate);
 
-            stackBuilder.AddParentStack(Java.Lang.Class.FromType(parentActivity));
+            stackBuilder.AddNextIntent(new Intent(this, parentActivity));
             stackBuilder.AddNextIntent(resultIntent);
 
             // UpdateCurrent replaces the extras of an existing pending intent with the same

@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DRAROLIO.Jack.Mobile;
+using DRAROLIO.Jack.Mobile.Droid.WebServices;
 using PushSharp.Client;
 using Xunit;
 
@@ -125,6 +127,23 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public async Task A_stale_cached_page_gives_way_to_the_servers_news_each_once()
+        {
+            device.Start();
+            device.Run("click eventsFrameSec");
+            device.Run("back");
+            // The cache as it was before the server's newest item came: its items 2 to 11.
+            var servidor = await new NewsService(ServerFixture.Aplent).GetNews(1, 11);
+            var cache = new DatabaseManager();
+            await cache.DeleteAllNews();
+            await cache.InsertOrUpdateNews(servidor.Skip(1).ToList());
+
+            var titulos = Regex.Matches(device.Run("click eventsFrameSec"), "tvTitle#\\d+ \\(TextView\\) (.*)").Select(m => m.Groups[1].Value).ToList();
+            Assert.Equal("\"" + servidor[0].Title + "\"", titulos[0]);
+            Assert.Equal(titulos.Distinct(), titulos);
+        }
+
+        [Fact]
         public void Opened_from_a_notification_the_news_skip_the_cache_and_ask_the_server()
         {
             device.Start();
@@ -152,6 +171,7 @@ namespace Jack.Mobile.Tests
             var screen = device.Run("push title=Cierre de notas description=Los docentes tienen plazo hasta el viernes para registrar las notas");
             Assert.Contains("notification 1: Cierre de notas - Los docentes tienen plazo hasta el viern...", screen);
             Assert.Contains("== NewsActivity", device.Run("notification 1"));
+            Assert.Contains("== MainActivityAlternate", device.Run("back"));
         }
     }
 }

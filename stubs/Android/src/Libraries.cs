@@ -359,7 +359,7 @@ namespace PushSharp.Client
 {
     using Android.App;
 
-    /// <summary>Registration gives a fixed id per device folder; the person delivers messages with the device's `push`.</summary>
+    /// <summary>Registration gives one id per device folder, kept there; the person delivers messages with the device's `push`.</summary>
     public static class PushClient
     {
         const string Prefs = "push_client";
@@ -369,7 +369,9 @@ namespace PushSharp.Client
 
         public static void Register(Context context, params string[] senderIds)
         {
-            var id = "standin-" + Math.Abs(Platform.DeviceDir.GetHashCode()).ToString("x");
+            var id = GetRegistrationId(context);
+            if (id.Length == 0)
+                id = "standin-" + Guid.NewGuid().ToString("N");
             StandIn.Prefs.Get(Prefs).Edit().PutString("registration_id", id).Commit();
             Platform.Background(() => Service()?.Registered(context, id));
         }
