@@ -46,6 +46,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
         {
             return _fragments[position];
         }
+
+        /// <summary>
+        /// The pager tags a page's fragment with this id and reuses the fragment it finds, so each
+        /// fragment has its own id: a new adapter with new fragments does not get the old ones.
+        /// </summary>
+        public override long GetItemId(int position)
+        {
+            return _fragments[position].GetHashCode();
+        }
         public override Java.Lang.ICharSequence GetPageTitleFormatted(int position)
         {
             return new Java.Lang.String(String.Format("Tab {0}", position + 1));

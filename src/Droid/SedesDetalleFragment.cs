@@ -87,8 +87,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
         }
 
         /// <summary>
-        /// Rows with no value are hidden; a row that has one keeps its click action, which dials,
-        /// mails or browses.
+        /// Rows with no value are hidden; a row that has one shows, with one click action, which
+        /// dials, mails or browses.
         /// </summary>
         public void UpdateInfo(Sede sede)
         {
@@ -110,6 +110,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         url = "http://" + url;
                     }
 
+                    paginaWeb.Visibility = ViewStates.Visible;
                     paginaWeb.Click -= webClick;
                     webClick = delegate
                     {
@@ -127,6 +128,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
                 if (!string.IsNullOrEmpty(sede.Email))
                 {
+                    email.Visibility = ViewStates.Visible;
                     email.Click -= emailClick;
                     emailClick = delegate
                     {
@@ -141,6 +143,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 }
                 
                 if (!string.IsNullOrEmpty(sede.Telefono)) {
+                    telefono.Visibility = ViewStates.Visible;
                     telefono.Click -= telefonoClick;
                     telefonoClick = delegate
                     {

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using DRAROLIO.Jack.Mobile;
 using Xunit;
 
@@ -52,6 +53,21 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public async Task Every_tab_of_a_programme_takes_the_refreshed_programme()
+        {
+            device.Start();
+            device.Run("start ProgramasDetalleActivity programa=1");
+            device.Run("back");
+            // A cached programme older than the server's.
+            var cache = new DatabaseManager();
+            var programa = await cache.GetPrograma(1);
+            programa.Nombre = "Ingeniería de Sistemas (anterior)";
+            await cache.InsertOrUpdatePrograma(programa);
+
+            Assert.Contains("programas_detalle_titulo (TextView) \"Ingeniería de Sistemas\"", device.Run("start ProgramasDetalleActivity programa=1"));
+        }
+
+        [Fact]
         public void The_home_lists_the_campuses_and_a_row_opens_it_with_its_programmes_without_an_error()
         {
             device.Start();
@@ -93,6 +109,23 @@ namespace Jack.Mobile.Tests
             screen = device.Run("click tvTitle#1");
             Assert.Contains("== ProgramasDetalleActivity: \"Contabilidad y Finanzas\"", screen);
             Assert.Contains("== SedesDetalleActivity: \"Sede Sur\"", device.Run("up"));
+        }
+
+        [Fact]
+        public async Task The_refreshed_campus_shows_the_rows_its_cached_record_hid()
+        {
+            device.Start();
+            device.Run("start SedesDetalleActivity sede=3");
+            device.Run("back");
+            // A cached campus without the phone and web page the server now has.
+            var cache = new DatabaseManager();
+            var sede = await cache.GetSede(3);
+            sede.Telefono = sede.PaginaWeb = null;
+            await cache.InsertOrUpdateSede(sede);
+
+            var screen = device.Run("start SedesDetalleActivity sede=3");
+            Assert.Contains("telefono (TextView) \"Teléfono: +57 601 555 0303\"", screen);
+            Assert.Single(Regex.Matches(device.Run("click paginaWeb"), "opened: VIEW http://www.institucionjack.edu.co/sur"));
         }
 
         [Fact]
