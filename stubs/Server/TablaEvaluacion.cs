@@ -14,8 +14,9 @@ namespace DRAROLIO.Jack.Server
     /// empty hijos: the app groups the children itself.
     /// Averages are weighted by the parameters' percentages over the grades present (a group's
     /// average over its graded children, the Promedio over the graded top-level items); the
-    /// absence percentage is absences * 100 / asipro_intensidad_horaria, and at or above
-    /// propen_porcentaje_inasistencia the enrolment is cancelled (matpla_estado '3').
+    /// absence percentage is absences * 100 / asipro_intensidad_horaria, and when that of the
+    /// absences without a justification is at or above propen_porcentaje_inasistencia the
+    /// enrolment is cancelled (matpla_estado '3').
     /// </summary>
     public static class TablaEvaluacion
     {
@@ -106,15 +107,15 @@ namespace DRAROLIO.Jack.Server
         }
 
         /// <summary>
-        /// Whether marking the class absent (valor true) puts the student at or above the absence
-        /// limit; a class already marked absent is not counted twice.
+        /// Whether marking the class absent without a justification (valor true) puts the student
+        /// at or above the absence limit; justified absences and the class itself are not counted.
         /// </summary>
         public static bool PierdePorInasistencia(Grupo grupo, EstudianteGrupo estudiante, int? idClase, bool valor)
         {
             if (!valor || estudiante.Informacion.matpla_estado == '3')
                 return false;
             var otras = grupo.Informacion.InasistenciaDetallada
-                ? grupo.Clases.Count(c => c.Id != idClase && Ausente(estudiante.Asistencia.GetValueOrDefault(c.Id.ToString())))
+                ? grupo.Clases.Count(c => c.Id != idClase && SinJustificar(estudiante.Asistencia.GetValueOrDefault(c.Id.ToString())))
                 : estudiante.Inasistencias;
             return PorcentajeInasistencia(grupo, otras + 1) >= grupo.propen_porcentaje_inasistencia;
         }
@@ -180,7 +181,7 @@ namespace DRAROLIO.Jack.Server
                 if (cambiaInasistencias)
                 {
                     var porcentaje = PorcentajeInasistencia(grupo, Ausencias(grupo, estudiante));
-                    if (porcentaje >= grupo.propen_porcentaje_inasistencia)
+                    if (PorcentajeInasistencia(grupo, Ausencias(grupo, estudiante, true)) >= grupo.propen_porcentaje_inasistencia)
                         estudiante.Informacion.matpla_estado = '3';
                     item2.Add(new object[] { fila, porcentaje });
                 }
@@ -378,16 +379,25 @@ namespace DRAROLIO.Jack.Server
             return peso > 0 ? Math.Round(presentes.Sum(n => n.Nota.Value * n.Peso) / peso, 2) : null;
         }
 
-        static int Ausencias(Grupo grupo, EstudianteGrupo estudiante)
+        /// <summary>
+        /// The absences, or only those without a justification, which count toward the limit.
+        /// </summary>
+        static int Ausencias(Grupo grupo, EstudianteGrupo estudiante, bool sinJustificar = false)
         {
+            var registros = grupo.Clases.Select(c => estudiante.Asistencia.GetValueOrDefault(c.Id.ToString()));
             return grupo.Informacion.InasistenciaDetallada
-                ? grupo.Clases.Count(c => Ausente(estudiante.Asistencia.GetValueOrDefault(c.Id.ToString())))
+                ? registros.Count(r => sinJustificar ? SinJustificar(r) : Ausente(r))
                 : estudiante.Inasistencias;
         }
 
         static bool Ausente(string registro)
         {
             return registro != null && registro.StartsWith("true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        static bool SinJustificar(string registro)
+        {
+            return Ausente(registro) && string.IsNullOrWhiteSpace(registro.Split('|', 2).ElementAtOrDefault(1));
         }
 
         static float PorcentajeInasistencia(Grupo grupo, int ausencias)

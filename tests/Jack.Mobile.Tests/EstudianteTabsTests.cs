@@ -94,23 +94,40 @@ namespace Jack.Mobile.Tests
         [Fact]
         public void A_justification_is_edited_removed_and_added_from_the_attendance_tab()
         {
-            Estudiante(0, 2);
+            Estudiante(0, 0);
             device.Run("click tabs#1");
-            Assert.Contains("popup menu: [Editar] [Eliminar]", device.Run("click evBtnOptions#1"));
+            Assert.Contains("popup menu: [Editar] [Eliminar]", device.Run("click evBtnOptions#2"));
             device.Run("dialog Editar");
             device.Run("type edit_observacion_msg ");
             Assert.Contains("toast: El campo de justificación es requerido", device.Run("click edit_observacion_btn"));
-            device.Run("type edit_observacion_msg Incapacidad de dos días");
-            Assert.Contains("evTextJust#1 (TextView) \"Incapacidad de dos días\"", device.Run("click edit_observacion_btn"));
+            device.Run("type edit_observacion_msg Cita médica de control");
+            Assert.Contains("evTextJust#2 (TextView) \"Cita médica de control\"", device.Run("click edit_observacion_btn"));
 
-            device.Run("click evBtnOptions#1");
+            device.Run("click evBtnOptions#2");
             var screen = device.Run("dialog Eliminar");
-            Assert.Contains("evBtnJust#1 (TextView) \"Agregar justificación\"", screen);
-            Assert.Contains("inasistenciasInasistencias (TextView) \"3\"", screen);
+            Assert.Contains("evBtnJust#2 (TextView) \"Agregar justificación\"", screen);
+            Assert.Contains("inasistenciasInasistencias (TextView) \"1\"", screen);
 
-            device.Run("click evBtnJust#1");
-            device.Run("type edit_observacion_msg Incapacidad médica");
-            Assert.Contains("evTextJust#1 (TextView) \"Incapacidad médica\"", device.Run("click edit_observacion_btn"));
+            device.Run("click evBtnJust#2");
+            device.Run("type edit_observacion_msg Cita médica");
+            Assert.Contains("evTextJust#2 (TextView) \"Cita médica\"", device.Run("click edit_observacion_btn"));
+        }
+
+        [Fact]
+        public void Deleting_a_justification_that_would_cancel_asks_and_declining_keeps_the_student()
+        {
+            // Julián's justified absence is the one that keeps him under the limit.
+            Estudiante(0, 2);
+            device.Run("click tabs#1");
+            device.Run("click evBtnOptions#1");
+            Assert.Contains("dialog: \"Cancelación por Inasistencia\"", device.Run("dialog Eliminar"));
+            Assert.Contains("evTextJust#1 (TextView) \"Incapacidad médica\"", device.Run("dialog Cancelar"));
+
+            // A later present mark is not taken as the declined cancellation.
+            var screen = device.Run("check evSwitchAsis#4 on");
+            Assert.Contains("evTextAsis#4 (TextView) \"Asistió\"", screen);
+            Assert.DoesNotContain("Cancelado por inasistencia", screen);
+            device.Run("check evSwitchAsis#4 off");
         }
 
         [Fact]

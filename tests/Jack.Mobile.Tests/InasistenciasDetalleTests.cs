@@ -149,6 +149,16 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public void Deleting_a_justification_that_would_cancel_asks_first()
+        {
+            Abrir();
+            device.Run("select spinnerCurso 1");
+            device.Run("click btnMoreOpsInasistenciasDetalle#2");
+            Assert.Contains("dialog: \"Cancelación por Inasistencia\"", device.Run("dialog Eliminar"));
+            Assert.Contains("tvMotivoInaistenciaDetalle#2 (TextView) \"Incapacidad médica\"", device.Run("dialog Cancelar"));
+        }
+
+        [Fact]
         public void Back_and_up_return_to_the_groups()
         {
             Abrir();

@@ -271,16 +271,19 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                                                 });
                                                 return;
                                             }
-                                            estaCancelado = t.Result;
+                                            // Stored in the field only once the teacher accepts,
+                                            // as for an absence.
+                                            var cancelaCurso = t.Result;
                                             Activity.RunOnUiThread(() =>
                                             {
-                                                if (estaCancelado)
+                                                if (cancelaCurso)
                                                 {
                                                     var alerta = new Android.Support.V7.App.AlertDialog.Builder(Activity);
                                                     alerta.SetTitle("Cancelación por Inasistencia");
                                                     alerta.SetMessage("Al ingresar esta inasistencia se le cancelará el curso al estudiante ¿Desea Continuar?");
                                                     alerta.SetPositiveButton("Aceptar", (sender2, args) =>
                                                     {
+                                                        estaCancelado = true;
                                                         EliminarJustificacion(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante);
                                                     });
                                                     // Declining changes nothing, because no switch was
