@@ -79,8 +79,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
             spinner.SetSelection(indiceHorario);
             int id = (int)spinner.SelectedItemPosition;
 
-            // The handler is added on every load, so each Update call adds another subscription to
-            // the same spinner.
+            // Every load runs this again, so the handler is taken off before it is added.
+            spinner.ItemSelected -= spinner_ItemSelected;
             spinner.ItemSelected += spinner_ItemSelected;
         }
 
@@ -190,7 +190,12 @@ namespace DRAROLIO.Jack.Mobile.Droid
                             int indexHorario = info.Columnas.IndexOf(horario);
 
                             InasistenciasDetalleAdapter adapter = new InasistenciasDetalleAdapter(info, info.Estudiantes, indexHorario);
-                            rootViewAsistencia2.SetAdapter(adapter);
+                            this.Activity.RunOnUiThread(
+                                () =>
+                                {
+                                    rootViewAsistencia2.SetAdapter(adapter);
+                                }
+                            );
                             // checkeado and esCancelar are captured by every handler below. When
                             // the dialog is cancelled or the check fails, the switch is set back
                             // to checked, which fires CheckedChange again. These flags make that
@@ -605,7 +610,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 }
                 else
                 {
-                    string[] cnn = dato.ToString().Split('|');
+                    string[] cnn = dato.ToString().Split(new[] { '|' }, 2);
                     // A stored value without a bar makes cnn[1] throw, so the text must contain
                     // one.
                     idAsistencia = !Boolean.Parse(cnn[0]);

@@ -401,7 +401,13 @@ namespace AndroidHost
             {
                 string address;
                 if (row != null)
+                {
+                    // A name met again in the same row (a row holding rows of its own) is "id#row.1", "id#row.2", ...
                     address = name + "#" + row;
+                    var again = seen[address] = seen.TryGetValue(address, out var r) ? r + 1 : 0;
+                    if (again > 0)
+                        address += "." + again;
+                }
                 else if (counts[name] > 1)
                     address = name + "#" + (seen[name] = seen.TryGetValue(name, out var k) ? k + 1 : 0);
                 else

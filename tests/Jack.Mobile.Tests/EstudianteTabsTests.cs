@@ -39,18 +39,20 @@ namespace Jack.Mobile.Tests
         [Fact]
         public void A_grade_saved_in_the_tab_redraws_the_cell_its_group_and_the_average()
         {
+            // Each group is a row of the list, with its grades inside it.
             var screen = Estudiante(0, 2);
-            Assert.Contains("vConceptoDetalle#3 (TextView) \"Segundo corte \"", screen);
+            Assert.Contains("notas_lst#1 (LinearLayout)", screen);
+            Assert.Contains("vConceptoDetalle#1 (TextView) \"Segundo corte \"", screen);
             Assert.Contains("vNotaAgrup#1 (TextView) \"3.1\"", screen);
-            Assert.Contains("editarNotaTvName (TextView) \"Quiz 2\"", device.Run("click vNotaDetalle#2"));
+            Assert.Contains("editarNotaTvName (TextView) \"Quiz 2\"", device.Run("click vNotaDetalle#1"));
             device.Run("type editarNotaEdtNota 4.2");
             screen = device.Run("click dialogBtnGuardar");
-            Assert.Contains("vNotaDetalle#2 (TextView) \"4.2\"", screen);
-            Assert.Contains("vNotaDetalle#3 (TextView) \"3.0\"", screen);
+            Assert.Contains("vNotaDetalle#1 (TextView) \"4.2\"", screen);
+            Assert.Contains("vNotaDetalle#1.1 (TextView) \"3.0\"", screen);
             Assert.Contains("vNotaAgrup#1 (TextView) \"3.6\"", screen);
             Assert.Contains("promedio (TextView) \"3.64\"", screen);
 
-            device.Run("click vNotaDetalle#2");
+            device.Run("click vNotaDetalle#1");
             device.Run("type editarNotaEdtNota 3.2");
             Assert.Contains("promedio (TextView) \"3.39\"", device.Run("click dialogBtnGuardar"));
         }
@@ -61,10 +63,11 @@ namespace Jack.Mobile.Tests
             Estudiante(0, 1);
             device.Run("click tabs#1");
             var screen = device.Run("click tabs#0");
-            Assert.Contains("vConceptoDetalle#2 (TextView) \"Taller 1 \"", screen);
-            Assert.Contains("vConceptoDetalle#3 (TextView) \"Segundo corte \"", screen);
-            Assert.Contains("vNotaDetalle#1 (TextView) \"2.5\" color #FFA94442\n", screen);
-            Assert.Contains("toast: La nota del taller está en revisión por coordinación académica.", device.Run("click vNotaDetalle#1"));
+            Assert.Contains("vConceptoDetalle#0.2 (TextView) \"Taller 1 \"", screen);
+            Assert.DoesNotContain("vConceptoDetalle#0.3", screen);
+            Assert.Contains("vConceptoDetalle#1 (TextView) \"Segundo corte \"", screen);
+            Assert.Contains("vNotaDetalle#0.1 (TextView) \"2.5\" color #FFA94442\n", screen);
+            Assert.Contains("toast: La nota del taller está en revisión por coordinación académica.", device.Run("click vNotaDetalle#0.1"));
         }
 
         [Fact]

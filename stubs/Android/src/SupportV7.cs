@@ -150,6 +150,9 @@ namespace Android.Support.V7.Widget
 
         public void SetAdapter(Adapter adapter)
         {
+            // As on Android, where setting an adapter lays the list out again.
+            if (!Platform.Ui.IsCurrent)
+                throw new Java.Lang.RuntimeException("Only the original thread that created a view hierarchy can touch its views.");
             this.adapter?.observers.Remove(this);
             this.adapter = adapter;
             adapter?.observers.Add(this);
@@ -180,8 +183,8 @@ namespace Android.Support.V7.Widget
                 holder.position = p;
                 holders.Add(holder);
                 adapter.OnBindViewHolder(holder, p, new List<Java.Lang.Object>());
-                if (holder.ItemView.parent == null)
-                    AddView(holder.ItemView);
+                // As on Android, an item view that the binding gave another parent cannot be added.
+                AddView(holder.ItemView);
             }
         }
 

@@ -113,22 +113,23 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                 switch (holder.GetType ().ToString ()) {
                 case "DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs.EvaluacionesAgrupadasViewHolder":
                     vhAgrup = holder as EvaluacionesAgrupadasViewHolder;
-                    // The header is added and currentParent is switched to the group view only
-                    // while no group is open. The sub-item lookups and inserts below then go
-                    // inside this group. Line 168 closes it again.
+                    // The header is set and currentParent is switched to the group view only
+                    // while no group is open; the group view itself stays the RecyclerView's row.
+                    // The sub-item lookups and inserts below then go inside this group, which
+                    // starts empty on each bind. The end of this case closes it again.
                     if (currentParent == rootView.Parent) {
                         // Encabezado[0] holds top-level titles, [1] holds sub-item titles, and the
                         // last row holds the percentage text.
                         vhAgrup.vConceptoAgrup.Text = info.Encabezado [0].Celdas [indexCurrentColumn].Titulo + " ";
-                        currentParent.FindViewById<LinearLayout> (Resource.Id.containerDetailGeneral).AddView (vhAgrup.viewAgrup);
                         this.currentParent = (ViewGroup)vhAgrup.viewAgrup;
+                        currentParent.FindViewById<LinearLayout> (Resource.Id.containerDetailGeneral).RemoveAllViews ();
                     }
 
                     switch (columna.Tipo) {
                     case "PromedioParametro":
                         var textoTitulo = new SpannableString (info.Encabezado [1].Celdas [indexCurrentColumn].Titulo);
                         textoTitulo.SetSpan (new ForegroundColorSpan (darkGray), 0, textoTitulo.Length (), SpanTypes.ExclusiveExclusive);
-                        currentParent.FindViewById<TextView> (Resource.Id.vPorcentajeAgrup).Append (textoTitulo);
+                        currentParent.FindViewById<TextView> (Resource.Id.vPorcentajeAgrup).TextFormatted = textoTitulo;
                         TextView viewPromedio = vhAgrup.viewAgrup.FindViewById<TextView> (Resource.Id.vNotaAgrup);
                         viewPromedio.SetBackgroundResource (Resource.Drawable.notas_fila_detalle);
                         // Gives the average a findable tag of the form "indice" plus the column
@@ -205,7 +206,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                             }
 
                             // The insert is posted to the UI thread. currentParent is read when
-                            // the action runs, after line 168 may already have reset it.
+                            // the action runs, after the end of this case may already have reset it.
                             actividad.RunOnUiThread (() => {
                                 currentParent.FindViewById<LinearLayout> (Resource.Id.containerDetailGeneral).AddView (paramView);
                             });
@@ -227,7 +228,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                             vh.vConcepto.Text = info.Encabezado [0].Celdas [indexCurrentColumn].Titulo + " ";
                             textoPorcentaje = new SpannableString (info.Encabezado.Last ().Celdas [indexCurrentColumn].Titulo);
                             textoPorcentaje.SetSpan (new ForegroundColorSpan (darkGray), 0, textoPorcentaje.Length (), SpanTypes.ExclusiveExclusive);
-                            vh.vPorcentaje.Append (textoPorcentaje);
+                            vh.vPorcentaje.TextFormatted = textoPorcentaje;
                             vh.vNota.Text = string.Format ("{0:" + info.FormatoNotas.Replace ("#", "0") + "}", datoNota.Valor);
                             if (!string.IsNullOrEmpty (vh.vNota.Text)) {
                                 if (double.Parse (vh.vNota.Text) < info.NotaMinimaAprobacion) {
@@ -238,26 +239,23 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                             } else {
                                 vh.vNota.Text = "";
                             }
+                            // A holder bound again drops the click of its previous binding first.
+                            vh.view.Click -= vh.clickNota;
+                            vh.clickNota = null;
                             if (datoNota.Editable && !info.Cerrado && info.Estudiantes [indiceEstudiante].matpla_estado != '3') {
                                 vh.vNota.SetBackgroundResource (Resource.Drawable.celda_fila_nota);
                                 vh.vNota.Tag = indexCurrentColumn;
-                                vh.view.Click += (object sender, EventArgs e) => {
+                                vh.clickNota = (object sender, EventArgs e) => {
                                     new EditNoteDialog (info, (int)vh.vNota.Tag, indiceEstudiante, Fragmento, vh.view, (LinearLayout)this.currentParent).Show (this.fm.BeginTransaction (), "notes_dialog");
                                 };
                             } else  {
                                 if (!string.IsNullOrEmpty (datoNota.JustificacionEditable)) {
-                                    vh.view.Click += (object sender, EventArgs e) => {
+                                    vh.clickNota = (object sender, EventArgs e) => {
                                         Toast.MakeText (actividad.LayoutInflater.Context, datoNota.JustificacionEditable, ToastLength.Short).Show ();
                                     };
                                 }
                             }
-
-                            actividad.RunOnUiThread (() => {
-                                currentParent.FindViewById<LinearLayout> (Resource.Id.containerDetailGeneral).AddView (vh.view);
-                                // Resets again after the posted insert, in case a group was opened
-                                // in the meantime.
-                                this.currentParent = (ViewGroup)rootView.Parent;
-                            });
+                            vh.view.Click += vh.clickNota;
                             break;
                         }
                         break;

@@ -14,6 +14,8 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
         public TextView vNota { get; private set; }
         public TextView vPorcentaje { get; private set; }
         public View view { get; private set; }
+        /// <summary>The click the adapter gave the row at its last binding, if any.</summary>
+        public EventHandler clickNota;
 
         public EvaluacionesViewHolder(View view1, Action<int,View> clickEditNote) : base(view1)
         {
