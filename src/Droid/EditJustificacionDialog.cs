@@ -106,9 +106,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
             var columna = info.Columnas[indiceColumna];
             lbl.Text = "Justificación";
-            // The cell value is read as a "flag|text" string; only the part after the first '|' is
+            // The cell value is read as a "flag|text" string; everything after the first '|' is
             // shown. With no '|' the box starts empty, and a non-string value fails the cast.
-            var texto = ((string)info.Datos[indiceEstudiante][indiceColumna].Valor).Split('|');
+            var texto = ((string)info.Datos[indiceEstudiante][indiceColumna].Valor).Split(new[] { '|' }, 2);
             var valor = texto.Length > 1 ? texto[1] : "";
             this.txt.Text = valor;
             // Puts the cursor at the end of the existing text.

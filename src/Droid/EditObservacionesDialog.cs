@@ -126,6 +126,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
 				btn.Visibility = ViewStates.Gone;
 				cerrar.Visibility = ViewStates.Gone;
 				progress.Visibility = ViewStates.Visible;
+				// No more typing while the save runs, so the save button does not come back.
+				txt.Enabled = false;
 
 
 				// Same five-element row as the grade dialog, but the new value is the raw text,

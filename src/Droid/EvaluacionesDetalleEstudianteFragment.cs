@@ -162,6 +162,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             detalleAsistencia.Visibility = Android.Views.ViewStates.Gone;
             detalleNotas.Visibility = Android.Views.ViewStates.Visible;
             rootView.RemoveAllViews();
+            auditorias.Clear();
 
             var rootLayout = (ViewGroup)rootView.Parent;
 
@@ -346,6 +347,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
                 nombreEstudiante.Text = info.Datos[indiceEstudiante][1].Valor.ToString();
                 rootViewAsistencia.RemoveAllViews();
+                auditorias.Clear();
 
                 for (int i = 0; i < info.Columnas.Count; i++)
                 {
@@ -400,7 +402,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                                     // part before the pipe is the absence flag, so it is negated
                                     // to get attendance. The value must contain a pipe, or
                                     // control[1] throws.
-                                    string[] control = datoAsis.Valor.ToString().Split('|');
+                                    string[] control = datoAsis.Valor.ToString().Split(new[] { '|' }, 2);
 
                                     asistencia = !bool.Parse(control[0]);
                                     string justificacion = control[1];

@@ -79,7 +79,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     asistio = !(bool)dato.Valor;
                 else
                 {
-                    string[] partes = dato.Valor.ToString().Split('|');
+                    string[] partes = dato.Valor.ToString().Split(new[] { '|' }, 2);
                     asistio = !bool.Parse(partes[0]);
                     motivo = partes[1];
                 }

@@ -163,9 +163,8 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                         }
                         else if (itemColumn.Tipo == "PromedioParametro")
                         {
-                            // First() throws if a PromedioParametro column arrives with no
-                            // children pending.
-                            if (itemColumn.Id == columnasParametros.First().IdRelacion)
+                            // A PromedioParametro column with no children pending is left out.
+                            if (itemColumn.Id == columnasParametros.FirstOrDefault()?.IdRelacion)
                             {
                                 columnas.Add(itemColumn);
                                 // The table is cached on the activity, so a redraw starts the

@@ -56,6 +56,8 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                 InasistenciasViewHolder ivH = holder as InasistenciasViewHolder;
                 if(this.columnas.Count > 0)
                 {
+                    // A holder hidden as the empty list's placeholder may be bound again to a column.
+                    ivH.view.Visibility = ViewStates.Visible;
                     ColumnaEvaluacion columna = columnas[position];
                     if (columna.Tipo == "DetalleInasistencia" || columna.Tipo == "AsistenciaJustificacion")
                     {
@@ -79,13 +81,16 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                             if (columna.Tipo == "DetalleInasistencia")
                             {
                                 // The stored value means absent, so attendance is its negation.
+                                // This column has no justification, so its area is hidden, also on
+                                // a holder that showed one before.
                                 asistio = !(bool)val;
+                                ivH.vJust.Visibility = ViewStates.Gone;
                             }
                             else
                             {
                                 // Value is "absent|justification", e.g. "True|Sick" gives absent
                                 // with text "Sick"; a value without '|' throws on vls[1].
-                                string[] vls = val.ToString().Split('|');
+                                string[] vls = val.ToString().Split(new[] { '|' }, 2);
                                 asistio = !bool.Parse(vls[0]);
                                 string just = vls[1];
                                 if (!asistio)

@@ -228,9 +228,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                             adapter.AddJust += (sender, rowIndex) =>
                             {
                                 int indiceColumna = rowIndex + 3;
-                                // Student index 0 is passed here, while Editar below passes
-                                // indiceEstudiante.
-                                new EditJustificacionDialog(DetalleActivity.infoAsistencia, indiceColumna, 0, false, null, this).Show(Activity.SupportFragmentManager.BeginTransaction(), "just_dialog");
+                                new EditJustificacionDialog(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, false, null, this).Show(Activity.SupportFragmentManager.BeginTransaction(), "just_dialog");
                             };
                             adapter.EditJust += (sender, e) =>
                             {
@@ -532,7 +530,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                 {
                     // A justification cell is "absent|text". Example: "true|Cita médica" shows as
                     // absent with that justification, and a value without '|' fails at splits[1].
-                    string[] splits = valueAsis.ToString().Split('|');
+                    string[] splits = valueAsis.ToString().Split(new[] { '|' }, 2);
                     asis = !bool.Parse(splits[0]);
                     string just = splits[1];
                     if (!asis)
