@@ -53,10 +53,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		}
 
 		/// <summary>
-		/// The service is only created in the parameterless constructor, so an instance built here
-		/// has no service to load terms with.
+		/// Takes the service and RetainInstance from the parameterless constructor.
 		/// </summary>
-		public ResultsFragment (Program programa)
+		public ResultsFragment (Program programa) : this()
 		{
 			this.Programa = programa;
 		}
@@ -84,7 +83,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 				this.Programa = JsonConvert.DeserializeObject<Program> (this.Activity.Intent.GetStringExtra ("programa"));
 			}
 
-			var estadoEstudiante = JsonConvert.DeserializeObject <EstadoEstudiante>(this.Activity.Intent.GetStringExtra ("estadoEstudiante"));
+			var estadoEstudiante = JsonConvert.DeserializeObject <EstadoEstudiante>(this.Activity.Intent.GetStringExtra ("estadoEstudiante") ?? string.Empty);
 			var vigenciaDocumentos = true;
 			var mensajeDocumentos = string.Empty;
 			// Only one notice is shown, in this order of precedence: pending survey, then debt,
@@ -155,9 +154,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 							// Index 1 is the first real term, which matches periodos[0]. Passing
 							// false turns off animation, and that term is then loaded directly. An
-							// empty term list fails at periodos[0].
-							this.spinner.SetSelection(1, false);
-							this.Periodo = this.periodos[0];
+							// empty term list selects "Todos" and loads the cumulative results.
+							this.spinner.SetSelection(this.periodos.Count > 0 ? 1 : 0, false);
+							this.Periodo = this.periodos.FirstOrDefault();
 							this.LoadPeriodo();
 						});
 					}

@@ -21,6 +21,16 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public void Without_a_student_state_the_grades_load()
+        {
+            SignIn("andrea.rojas");
+
+            var screen = device.Run("start ResultsActivity programa={\"matpro_consecutivoP\":301,\"pro_nombre\":\"Ingeniería de Sistemas\",\"matpro_tipo_evaluacion\":\"2\"}");
+            Assert.Contains("== ResultsActivity: \"Ingeniería de Sistemas\"", screen);
+            Assert.Contains("results_text_period (TextView) \"3.86\"", screen);
+        }
+
+        [Fact]
         public void Several_programmes_are_listed_and_a_tap_opens_one_up_returns_to_the_list()
         {
             var screen = SignIn("daniel.ortiz");
