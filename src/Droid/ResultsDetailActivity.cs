@@ -58,7 +58,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public ResultsDetailFragment()
         {
             // The retained instance survives configuration changes, and the panels dictionary
-            // survives with it.
+            // survives with it; each new view empties it first.
             this.RetainInstance = true;
 
             panels = new Dictionary<RelativeLayout, LinearLayout>();
@@ -74,6 +74,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             var view = inflater.Inflate(Resource.Layout.ResultsDetailFragment, null);
 
             var root = view.FindViewById<LinearLayout>(Resource.Id.unidadesContainer);
+            panels.Clear();
 
             // The launching intent must carry a "modulo" extra holding the module as JSON.
             var modulo = JsonConvert.DeserializeObject<Modulo>(Activity.Intent.GetStringExtra("modulo"));
