@@ -28,14 +28,14 @@ namespace DRAROLIO.Jack.Mobile.Droid
             Log.Verbose("PushSharp-GCM", "GCM Registered: " + registrationId);
 
             var apiUrl = context.Resources.GetString(Resource.String.JackClienteApiUrl);
-            // The flag is set only after the API call finishes without an exception, so a failed
-            // registration is retried on the next OnRegistered.
-            if (!Settings.PushClientRegistered)
+            // The flag and the id are set only after the API call finishes without an exception,
+            // so a failed registration is retried on the next OnRegistered, and a new id is sent.
+            if (!Settings.PushClientRegistered || Settings.PushClientId != registrationId)
             {
                  PushNotificationsService service = new PushNotificationsService(apiUrl);
                  // ContinueWith runs after the call on a thread-pool thread; the task is not
                  // awaited, so OnRegistered returns before the server answers.
-                 service.RegisterClient(registrationId).ContinueWith(t => { if (t.Exception == null) Settings.PushClientRegistered = true; });
+                 service.RegisterClient(registrationId).ContinueWith(t => { if (t.Exception == null) { Settings.PushClientRegistered = true; Settings.PushClientId = registrationId; } });
             }
         }
 
@@ -125,11 +125,12 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 
             // The collapsed text is cut to 40 characters plus "..." (a 55-character description
-            // shows 40 + 3); the full text stays in BigTextStyle.
+            // shows 40 + 3); the full text stays in BigTextStyle. A message without a description
+            // has no text.
             builder.SetContentIntent(resultPendingIntent)
             .SetAutoCancel(true)
             .SetContentTitle(title)
-            .SetContentText(desc.Length > 40 ? desc.Substring(0,40) + "..." : desc)
+            .SetContentText(desc?.Length > 40 ? desc.Substring(0,40) + "..." : desc)
             .SetStyle(bst)
             .SetNumber(Settings.NotificationsUnread)
             .SetLargeIcon(BitmapFactory.DecodeResource(Resources,Resource.Mipmap.ic_launcher))

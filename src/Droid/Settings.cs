@@ -14,6 +14,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         const string RolKey = "rol";
         const string NotificationsUnreadKey = "notifications_unread";
         const string PushClientRegisteredKey = "push_client_registered";
+        const string PushClientIdKey = "push_client_id";
 
         public static ISettings AppSettings
         {
@@ -60,6 +61,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
         {
             get { return AppSettings.GetValueOrDefault(PushClientRegisteredKey, false); }
             set { AppSettings.AddOrUpdateValue(PushClientRegisteredKey, value); }
+        }
+
+        /// <summary>
+        /// The registration id last sent to the API.
+        /// </summary>
+        public static string PushClientId
+        {
+            get { return AppSettings.GetValueOrDefault(PushClientIdKey, (string)null); }
+            set { AppSettings.AddOrUpdateValue(PushClientIdKey, value); }
         }
     }
 }

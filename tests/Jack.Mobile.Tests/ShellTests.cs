@@ -172,6 +172,24 @@ namespace Jack.Mobile.Tests
             Assert.Contains("notification 1: Cierre de notas - Los docentes tienen plazo hasta el viern...", screen);
             Assert.Contains("== NewsActivity", device.Run("notification 1"));
             Assert.Contains("== MainActivityAlternate", device.Run("back"));
+
+            screen = device.Run("push title=Aviso");
+            Assert.Contains("notification 1: Aviso", screen);
+            Assert.DoesNotContain("crash", screen);
+        }
+
+        [Fact]
+        public void A_new_registration_id_is_sent_to_the_server()
+        {
+            device.Start();
+            var anterior = PushClient.GetRegistrationId(null);
+            // The push service gives the device a new id, as it may after an update of the app.
+            StandIn.Prefs.Get("push_client").Edit().Remove("registration_id").Commit();
+            device.Start();
+            var id = PushClient.GetRegistrationId(null);
+
+            Assert.NotEqual(anterior, id);
+            new PushNotificationsService("/api/clientes").UnregisterClient(id).Wait();
         }
     }
 }
