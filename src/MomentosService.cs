@@ -42,10 +42,11 @@ namespace DRAROLIO.Jack.Mobile
 
 				var response = await this.restHandler.Execute<List<Momento>>(request, 1);
 
-				this.LoadedItems.AddRange(response.Data);
+				// An answer without a list adds nothing and ends paging, as an empty page does.
+				this.LoadedItems.AddRange(response.Data ?? new List<Momento>());
 				// A full page means more may exist; a short page ends paging. With PAGE_SIZE 10, a
 				// page of 7 sets this false.
-				this.CanLoadMore = response.Data.Count >= PAGE_SIZE;
+				this.CanLoadMore = response.Data?.Count >= PAGE_SIZE;
 				// Advanced only after a successful fetch, so a failed request retries the same
 				// page.
 				this.pageNumber++;
@@ -71,7 +72,7 @@ namespace DRAROLIO.Jack.Mobile
 			request.AddParameter("pageSize", 1);
 
 			var response = await this.restHandler.Execute<List<Momento>>(request, 1);
-			return response.Data.FirstOrDefault();
+			return response.Data?.FirstOrDefault();
 		}
 
 		public async Task AddMomento(string descripcion, string fileName, Stream file)

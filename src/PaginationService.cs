@@ -38,13 +38,14 @@ namespace DRAROLIO.Jack.Mobile
             {
                 IsBusy = true;
 
-                // Pages are 1-based: the counter is bumped before the call, so the first load asks
-                // for page 1, and a failed fetch still advances it.
-                var loadedItems = await itemsFetcher(++pageNumber, PAGE_SIZE, fromCache);
+                // Pages are 1-based: the first load asks for page 1. The counter moves only when a
+                // page came, so a failed fetch is asked again by the next load.
+                var loadedItems = await itemsFetcher(pageNumber + 1, PAGE_SIZE, fromCache);
 
                 if (loadedItems != null)
                 {
                     LoadedItems.AddRange(loadedItems);
+                    pageNumber++;
                 }
 
                 // A short page means the end; e.g. 7 items with PAGE_SIZE 10 stops paging, while
@@ -86,15 +87,20 @@ namespace DRAROLIO.Jack.Mobile
             LoadedItems = new List<T>();
             pageNumber = 0;
 
-            // Always bypasses the cache.
-            var result = await LoadMoreItems(false);
-
-            if (!result)
+            var result = false;
+            try
             {
-                // Only the null-result case is rolled back; an exception from the fetcher leaves
-                // the new empty list and page 0 in place.
-                LoadedItems = oldItems;
-                pageNumber = oldPageNumber;
+                // Always bypasses the cache.
+                result = await LoadMoreItems(false);
+            }
+            finally
+            {
+                if (!result)
+                {
+                    // A null result and an exception from the fetcher are both rolled back.
+                    LoadedItems = oldItems;
+                    pageNumber = oldPageNumber;
+                }
             }
 
             return result;

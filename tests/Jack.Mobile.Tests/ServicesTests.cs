@@ -99,6 +99,27 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public async Task A_failed_page_is_asked_again_and_a_failed_refresh_keeps_the_list()
+        {
+            var falla = false;
+            var service = new PaginationService<News>(async (page, size, fromCache) =>
+            {
+                if (falla)
+                    throw new Exception(RestRequestHandler.ConnectionErrorMessage);
+                return await new NewsService(Aplent).GetNews(page, size);
+            });
+
+            await service.LoadMoreItems();
+            falla = true;
+            await Assert.ThrowsAsync<Exception>(() => service.LoadMoreItems());
+            await Assert.ThrowsAsync<Exception>(() => service.Refresh());
+            falla = false;
+            await service.LoadMoreItems();
+
+            Assert.Equal((await new NewsService(Aplent).GetNews(1, 20)).Select(n => n.Id), service.LoadedItems.Select(n => n.Id));
+        }
+
+        [Fact]
         public async Task About_gives_the_terms_link()
         {
             var link = await new AboutService(Aplent).GetLinkTerminosCondiciones();
