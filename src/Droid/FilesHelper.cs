@@ -118,10 +118,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		public void CopyFile(Java.IO.File source, Java.IO.File dest)
 		{
 			var sourceChannel = new Java.IO.FileInputStream(source).Channel;
-			var destinationChannel = new Java.IO.FileOutputStream(dest).Channel;
+			Java.Nio.Channels.FileChannel destinationChannel = null;
 
 			try
 			{
+				// Opened inside the try, so a destination that cannot be opened still closes the
+				// source.
+				destinationChannel = new Java.IO.FileOutputStream(dest).Channel;
 				sourceChannel.TransferTo(0, sourceChannel.Size(), destinationChannel);
 			}
 			finally
@@ -145,8 +148,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 			try
 			{
-				ExifInterface sourceExif = new ExifInterface(sourceFile.ToString());
-				ExifInterface destExif = new ExifInterface(destFile.ToString());
+				// ExifInterface takes a file path, not a URI string.
+				ExifInterface sourceExif = new ExifInterface(sourceFile.Path);
+				ExifInterface destExif = new ExifInterface(destFile.Path);
 				// Only the orientation tag is copied. Any failure returns false instead of
 				// throwing.
 				destExif.SetAttribute(ExifInterface.TagOrientation, sourceExif.GetAttribute(ExifInterface.TagOrientation));

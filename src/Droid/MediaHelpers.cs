@@ -35,8 +35,12 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 // DownloadsProvider
                 else if (IsDownloadsDocument(uri)) {
                     string id = DocumentsContract.GetDocumentId(uri);
-                    // The Downloads document id must be numeric, or long.Parse throws.
-                    Android.Net.Uri contentUri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                    // Only a numeric Downloads document id maps to a download; newer devices give
+                    // others ("msf:12", "raw:/..."), which have no path here.
+                    long downloadId;
+                    if (!long.TryParse(id, out downloadId))
+                        return null;
+                    Android.Net.Uri contentUri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), downloadId);
                     return GetDataColumn(context, contentUri, null, null);
                 }
                 // MediaProvider

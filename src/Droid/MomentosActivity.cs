@@ -92,13 +92,14 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         public void OnRefresh()
         {
-            // Reads the file list on a pool thread, then updates the views on the UI thread;
-            // OnCreate and OnResume can each queue a load.
+            // Reads the file list on a pool thread, then hands it to the adapter and updates the
+            // views on the UI thread; OnCreate and OnResume can each queue a load.
             ThreadPool.QueueUserWorkItem((w) =>
             {
-                adapter.files = filesHelper.GetPhotos();
+                var files = filesHelper.GetPhotos();
                 RunOnUiThread(() =>
                 {
+                    adapter.files = files;
                     adapter.NotifyDataSetChanged();
                     progress.Visibility = ViewStates.Gone;
                     swipeRefreshLayout.Refreshing = false;
@@ -217,7 +218,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     OpenDetails(mImageCaptureUri, true);
                     break;
                 case PICK_FROM_GALLERY:
-                    var imageUrl = Android.Net.Uri.FromFile(new Java.IO.File(MediaHelpers.GetPath(this, data.Data)));
+                    // A pick with no file path (another volume, a provider without one) opens as
+                    // its own content URI.
+                    var path = MediaHelpers.GetPath(this, data.Data);
+                    var imageUrl = path == null ? data.Data : Android.Net.Uri.FromFile(new Java.IO.File(path));
                     OpenDetails(imageUrl, true);
                     break;
             }

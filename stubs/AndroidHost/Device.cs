@@ -258,7 +258,8 @@ namespace AndroidHost
                     Platform.SetNetwork(rest != "off");
                     return null;
                 case "photo":
-                    if (rest != "cancel" && !System.IO.File.Exists(rest))
+                    // A content URI stands for a document another app serves, not a file here.
+                    if (rest != "cancel" && !rest.StartsWith("content://") && !System.IO.File.Exists(rest))
                         return "no file " + rest;
                     return Platform.Answer(rest == "cancel" ? null : rest) ? null : "no app is waiting for a photo";
                 case "notification":

@@ -100,6 +100,29 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public void A_picked_document_without_a_file_path_opens_the_cropper_on_its_uri()
+        {
+            device.Start();
+            device.Run("start MomentosActivity");
+            // A photo on another storage volume, and a download as newer devices name it.
+            foreach (var documento in new[] { "content://com.android.externalstorage.documents/document/1234-5678%3ADCIM%2Ffoto.jpg", "content://com.android.providers.downloads.documents/document/msf%3A12" })
+            {
+                device.Run("menu Seleccionar foto");
+                Assert.Contains("cropImageView (CropImageView) [" + documento + "]", device.Run("photo " + documento));
+                device.Run("click layBack");
+            }
+        }
+
+        [Fact]
+        public void The_orientation_is_copied_between_two_photo_files()
+        {
+            var copia = Foto.Value + ".copia.png";
+            File.Copy(Foto.Value, copia, true);
+
+            Assert.True(DRAROLIO.Jack.Mobile.Droid.FilesHelper.CopyExifRotation(Android.Net.Uri.FromFile(new Java.IO.File(Foto.Value)), Android.Net.Uri.FromFile(new Java.IO.File(copia))));
+        }
+
+        [Fact]
         public void Accepting_the_crop_saves_shows_and_uploads_the_moment()
         {
             AbrirRecorte();

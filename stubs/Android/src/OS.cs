@@ -266,12 +266,16 @@ namespace Android.Media
         public static Android.Net.Uri GetDefaultUri(RingtoneType type) => Android.Net.Uri.Parse("content://settings/system/" + type.ToString().ToLowerInvariant() + "_sound");
     }
 
-    /// <summary>EXIF tags are kept in memory per path; nothing is written into the image.</summary>
+    /// <summary>Opens the file by its path as Android does, so a missing one throws; the tags are neither read nor written.</summary>
     public class ExifInterface : Java.Lang.Object
     {
         public const string TagOrientation = "Orientation";
 
-        public ExifInterface(string filename) { }
+        public ExifInterface(string filename)
+        {
+            if (!System.IO.File.Exists(Platform.MapPath(filename)))
+                throw new Java.IO.IOException(filename + ": open failed: ENOENT (No such file or directory)");
+        }
 
         public string GetAttribute(string tag) => null;
         public void SetAttribute(string tag, string value) { }

@@ -349,8 +349,9 @@ namespace StandIn
                 }
                 else
                 {
+                    // A content URI (a document of another volume or provider) is handed over as is.
                     data = new Intent();
-                    data.SetData(Android.Net.Uri.FromFile(new Java.IO.File(Path.GetFullPath(file))));
+                    data.SetData(file.StartsWith("content://") ? Android.Net.Uri.Parse(file) : Android.Net.Uri.FromFile(new Java.IO.File(Path.GetFullPath(file))));
                 }
             }
             Transition(() =>
