@@ -39,7 +39,7 @@ namespace AndroidHost
             "commands: click <id>[#row] | type <id>[#row] <text> | check <id>[#row] on|off | select <id> <index or text> | item <id> <row>\n" +
             "          swipe <pager id> left|right\n" +
             "          menu <title or id> | dialog <button or item> | back | up | start <Activity> [key=value ...] | push key=value ...\n" +
-            "          network on|off | photo <file>|cancel | notification <n> | quit";
+            "          network on|off | photo <file or content:// link>|cancel | notification <n> | quit";
 
         /// <summary>Boots the app and returns the first screen.</summary>
         public string Start()
