@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
@@ -313,9 +314,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
             map.UiSettings.MyLocationButtonEnabled = false;
             map.MyLocationEnabled = true;
 
-            // The coordinates are stored as strings and parsed with the current culture;
-            // UpdateInfo only asks for the map when both are non-empty.
-            var latlng = new LatLng(double.Parse(sede.Latitud), double.Parse(sede.Longitud));
+            // The coordinates are stored as strings with a dot for decimals, whatever the device's
+            // language; UpdateInfo only asks for the map when both are non-empty.
+            var latlng = new LatLng(double.Parse(sede.Latitud, CultureInfo.InvariantCulture), double.Parse(sede.Longitud, CultureInfo.InvariantCulture));
             var marker = new MarkerOptions();
             marker.SetPosition(latlng);
             marker.SetTitle(sede.Nombre);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DRAROLIO.Jack.Mobile;
@@ -109,6 +110,22 @@ namespace Jack.Mobile.Tests
             screen = device.Run("click tvTitle#1");
             Assert.Contains("== ProgramasDetalleActivity: \"Contabilidad y Finanzas\"", screen);
             Assert.Contains("== SedesDetalleActivity: \"Sede Sur\"", device.Run("up"));
+        }
+
+        [Fact]
+        public void On_a_device_in_Spanish_the_map_marks_the_campus_where_it_is()
+        {
+            // Spanish writes decimals with a comma; the campus's coordinates have a dot.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("es-CO");
+            try
+            {
+                device.Start();
+                Assert.Contains("markers: \"Sede Sur\" at 4.5709,-74.123", device.Run("start SedesDetalleActivity sede=3"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]
