@@ -42,6 +42,11 @@ namespace DRAROLIO.Jack.Mobile.Droid
             else
                 JackApplication.DataService.GetPrograma(pro_id, LoadData).ContinueWith(t =>
                 {
+                    if (t.Exception != null)
+                    {
+                        Activity?.RunOnUiThread(() => Toast.MakeText(Activity, t.Exception.InnerExceptions[0].Message, ToastLength.Short).Show());
+                        return;
+                    }
                     LoadData(t.Result);
                 });
 

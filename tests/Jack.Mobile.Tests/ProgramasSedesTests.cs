@@ -69,6 +69,15 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public void Offline_a_programme_not_yet_cached_says_there_is_no_connection()
+        {
+            device.Start();
+            device.Run("network off");
+            var screen = device.Run("start ProgramasDetalleActivity programa=1");
+            Assert.Contains("toast: " + RestRequestHandler.ConnectionErrorMessage, screen);
+        }
+
+        [Fact]
         public void The_home_lists_the_campuses_and_a_row_opens_it_with_its_programmes_without_an_error()
         {
             device.Start();
