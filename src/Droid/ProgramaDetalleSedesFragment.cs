@@ -47,7 +47,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     {
                         // Only the first inner error is shown to the user.
                         var message = t.Exception.InnerExceptions[0].Message;
-                        Activity.RunOnUiThread(() =>
+                        Activity?.RunOnUiThread(() =>
                         {
                             Toast.MakeText(this.Activity, message, ToastLength.Short).Show();
                         });
@@ -68,11 +68,11 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         /// <summary>
         /// Both the cached and the refreshed results arrive off the UI thread, so all view changes
-        /// go through RunOnUiThread.
+        /// go through RunOnUiThread; a fragment whose activity is gone has none and skips them.
         /// </summary>
         private void UpdateInfo(LayoutInflater inflater , List<Sede> sedesList)
         {
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
                 // Clearing first keeps a refresh from appending duplicate rows.
                 sedes.RemoveAllViews();

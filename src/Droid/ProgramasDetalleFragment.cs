@@ -54,12 +54,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
         }
 
         /// <summary>
-        /// May be called from a background thread; all view work is posted to the UI thread.
+        /// May be called from a background thread; all view work is posted to the UI thread, and
+        /// skipped when the activity is gone.
         /// </summary>
         private void LoadData(Programa prog)
         {
             this.programa = prog;
-            Activity.RunOnUiThread(new Action(() =>
+            Activity?.RunOnUiThread(new Action(() =>
             {
                 Activity.Title = programa.Nombre;
                 // The listener is cleared before the pager and tabs are rebuilt, then reattached

@@ -43,7 +43,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     // failure the spinner stays visible.
                     if (t.Exception != null)
                     {
-                        Activity.RunOnUiThread(() => {
+                        Activity?.RunOnUiThread(() => {
                             // A no-connection message from the inner exception is shown as is; any
                             // other error shows the outer exception's message.
                             if (t.Exception.InnerException.Message.Contains("conexión a internet"))
@@ -72,7 +72,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         /// </summary>
         private void ProgramasLoaded(List<Programa> programas)
         {
-            Activity.RunOnUiThread(() => {
+            Activity?.RunOnUiThread(() => {
                 progress.Visibility = ViewStates.Gone;
                 listaProgramas.Visibility = ViewStates.Visible;
                 ProgramasAdapter adapter = new ProgramasAdapter(programas);

@@ -68,7 +68,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 {
                     if (t.Exception != null)
                     {
-                        Activity.RunOnUiThread(() =>
+                        Activity?.RunOnUiThread(() =>
                         {
                             if (t.Exception.InnerException.Message.Contains("conexión a internet"))
                             {
@@ -94,7 +94,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public void UpdateInfo(Sede sede)
         {
             this.sede = sede;
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
                 Activity.Title = sede.Nombre;
 
@@ -232,7 +232,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     {
                         if(t.Exception != null)
                         {
-                            Activity.RunOnUiThread(() =>
+                            Activity?.RunOnUiThread(() =>
                             {
                                 Toast.MakeText(Activity, t.Exception.InnerExceptions[0].Message, ToastLength.Short).Show();
                             });
@@ -255,7 +255,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         /// </summary>
         void UpdatePrograma(System.Collections.Generic.List<Programa> programasList)
         {
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
                 LayoutInflater inflater = LayoutInflater.FromContext(programas.Context);
                 programas.RemoveAllViews();

@@ -46,7 +46,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 				if(t.Exception != null)
 				{
-					this.Activity.RunOnUiThread(() => {
+					this.Activity?.RunOnUiThread(() => {
 						if(t.Exception.InnerException.Message.Contains("conexión a internet"))
 						{
 							Toast.MakeText(this.Activity, t.Exception.InnerException.Message, ToastLength.Long).Show();
@@ -71,7 +71,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 		public void SedesLoaded(List<Sede> sedes)
 		{
-			this.Activity.RunOnUiThread(() => {
+			this.Activity?.RunOnUiThread(() => {
 
 				var adapter = new SedesAdapter(sedes);
 				this.listaSedes.SetAdapter(adapter);
