@@ -4,12 +4,13 @@ using Android.Support.V4.App;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Newtonsoft.Json;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {
     /// <summary>
-    /// The parameterless constructor leaves programa null, so a fragment recreated by the system
-    /// would fail in OnCreateView.
+    /// Shows the programme's name and description; the programme is kept in Arguments too, so a
+    /// fragment recreated by the system through the parameterless constructor still has it.
     /// </summary>
     public class ProgramaDetalleDescripcionFragment : Fragment
     {
@@ -20,10 +21,14 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public ProgramaDetalleDescripcionFragment(Programa programa)
 		{
 			this.programa = programa;
+			// Android gives the Arguments back to a fragment it recreates without the programme.
+			Arguments = new Bundle();
+			Arguments.PutString("programa", JsonConvert.SerializeObject(programa));
 		}
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
+			programa = programa ?? JsonConvert.DeserializeObject<Programa>(Arguments.GetString("programa"));
 			// Inflating with a null parent drops the layout parameters of the root element.
 			View view = inflater.Inflate(Resource.Layout.programas_detalle_layout_descripcion, null);
 

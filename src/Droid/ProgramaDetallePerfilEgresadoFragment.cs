@@ -4,6 +4,7 @@ using Android.Support.V4.App;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Newtonsoft.Json;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {
@@ -19,11 +20,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public ProgramaDetallePerfilEgresadoFragment(Programa programa)
 		{
 			this.programa = programa;
+			// Android gives the Arguments back to a fragment it recreates without the programme.
+			Arguments = new Bundle();
+			Arguments.PutString("programa", JsonConvert.SerializeObject(programa));
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
+			programa = programa ?? JsonConvert.DeserializeObject<Programa>(Arguments.GetString("programa"));
 			View view = inflater.Inflate(Resource.Layout.programas_detalle_layout_perfil_egresado, null);
 
 			var perfil = view.FindViewById<TextView>(Resource.Id.programas_detalle_perfil);

@@ -6,6 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Java.Net;
+using Newtonsoft.Json;
 
 namespace DRAROLIO.Jack.Mobile.Droid
 {
@@ -21,11 +22,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public ProgramaDetallePlanEstudiosFragment(Programa programa)
 		{
 			this.programa = programa;
+			// Android gives the Arguments back to a fragment it recreates without the programme.
+			Arguments = new Bundle();
+			Arguments.PutString("programa", JsonConvert.SerializeObject(programa));
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
+			programa = programa ?? JsonConvert.DeserializeObject<Programa>(Arguments.GetString("programa"));
 			View view = inflater.Inflate(Resource.Layout.programas_detalle_layout_plan_estudios, null);
 
 			var contenido = view.FindViewById<LinearLayout>(Resource.Id.programas_detalle_plan_contenido);

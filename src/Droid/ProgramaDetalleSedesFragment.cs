@@ -4,6 +4,7 @@ using Android.Support.V4.App;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,11 +24,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public ProgramaDetalleSedesFragment(Programa programa)
 		{
 			this.programa = programa;
+			// Android gives the Arguments back to a fragment it recreates without the programme.
+			Arguments = new Bundle();
+			Arguments.PutString("programa", JsonConvert.SerializeObject(programa));
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView(inflater, container, savedInstanceState);
+			programa = programa ?? JsonConvert.DeserializeObject<Programa>(Arguments.GetString("programa"));
 			View view = inflater.Inflate(Resource.Layout.programas_detalle_layout_sedes, null);
 
             sedes = view.FindViewById<LinearLayout>(Resource.Id.programas_detalle_sedes_items);
