@@ -323,6 +323,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
             marker.SetIcon(BitmapDescriptorFactory.DefaultMarker());
             marker.Visible(true);
 
+            // Each UpdateInfo asks for the map again, so the marker of an earlier call goes first.
+            map.Clear();
             map.AddMarker(marker);
 
             // Zoom 15 gives a street-level view centered on the marker.

@@ -140,6 +140,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
 					};
 
 					JackApplication.PicassoInstance.Load(System.Uri.EscapeUriString(this.sedes [position].Imagenes [0])).Fit ().CenterCrop ().NoFade ().Into (vh.Image, callback);
+				} else {
+					// A reused row drops the picture, or the pending load, of the campus it showed.
+					JackApplication.PicassoInstance.CancelRequest (vh.Image);
+					vh.Image.SetImageBitmap (null);
 				}
 			}
 		}

@@ -249,6 +249,8 @@ namespace Android.Gms.Maps
             return marker;
         }
 
+        public void Clear() => markers.Clear();
+
         public void MoveCamera(CameraUpdate update)
         {
             target = update.target ?? target;
