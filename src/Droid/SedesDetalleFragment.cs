@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
@@ -67,7 +68,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 {
                     if (t.Exception != null)
                     {
-                        Activity.RunOnUiThread(() =>
+                        Activity?.RunOnUiThread(() =>
                         {
                             if (t.Exception.InnerException.Message.Contains("conexión a internet"))
                             {
@@ -93,7 +94,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public void UpdateInfo(Sede sede)
         {
             this.sede = sede;
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
                 Activity.Title = sede.Nombre;
 
@@ -231,7 +232,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     {
                         if(t.Exception != null)
                         {
-                            Activity.RunOnUiThread(() =>
+                            Activity?.RunOnUiThread(() =>
                             {
                                 Toast.MakeText(Activity, t.Exception.InnerExceptions[0].Message, ToastLength.Short).Show();
                             });
@@ -254,7 +255,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         /// </summary>
         void UpdatePrograma(System.Collections.Generic.List<Programa> programasList)
         {
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
                 LayoutInflater inflater = LayoutInflater.FromContext(programas.Context);
                 programas.RemoveAllViews();
@@ -313,15 +314,17 @@ namespace DRAROLIO.Jack.Mobile.Droid
             map.UiSettings.MyLocationButtonEnabled = false;
             map.MyLocationEnabled = true;
 
-            // The coordinates are stored as strings and parsed with the current culture;
-            // UpdateInfo only asks for the map when both are non-empty.
-            var latlng = new LatLng(double.Parse(sede.Latitud), double.Parse(sede.Longitud));
+            // The coordinates are stored as strings with a dot for decimals, whatever the device's
+            // language; UpdateInfo only asks for the map when both are non-empty.
+            var latlng = new LatLng(double.Parse(sede.Latitud, CultureInfo.InvariantCulture), double.Parse(sede.Longitud, CultureInfo.InvariantCulture));
             var marker = new MarkerOptions();
             marker.SetPosition(latlng);
             marker.SetTitle(sede.Nombre);
             marker.SetIcon(BitmapDescriptorFactory.DefaultMarker());
             marker.Visible(true);
 
+            // Each UpdateInfo asks for the map again, so the marker of an earlier call goes first.
+            map.Clear();
             map.AddMarker(marker);
 
             // Zoom 15 gives a street-level view centered on the marker.

@@ -46,7 +46,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 				if(t.Exception != null)
 				{
-					this.Activity.RunOnUiThread(() => {
+					this.Activity?.RunOnUiThread(() => {
 						if(t.Exception.InnerException.Message.Contains("conexión a internet"))
 						{
 							Toast.MakeText(this.Activity, t.Exception.InnerException.Message, ToastLength.Long).Show();
@@ -71,7 +71,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 		public void SedesLoaded(List<Sede> sedes)
 		{
-			this.Activity.RunOnUiThread(() => {
+			this.Activity?.RunOnUiThread(() => {
 
 				var adapter = new SedesAdapter(sedes);
 				this.listaSedes.SetAdapter(adapter);
@@ -140,6 +140,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
 					};
 
 					JackApplication.PicassoInstance.Load(System.Uri.EscapeUriString(this.sedes [position].Imagenes [0])).Fit ().CenterCrop ().NoFade ().Into (vh.Image, callback);
+				} else {
+					// A reused row drops the picture, or the pending load, of the campus it showed.
+					JackApplication.PicassoInstance.CancelRequest (vh.Image);
+					vh.Image.SetImageBitmap (null);
 				}
 			}
 		}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DRAROLIO.Jack.Mobile;
@@ -68,6 +69,15 @@ namespace Jack.Mobile.Tests
         }
 
         [Fact]
+        public void Offline_a_programme_not_yet_cached_says_there_is_no_connection()
+        {
+            device.Start();
+            device.Run("network off");
+            var screen = device.Run("start ProgramasDetalleActivity programa=1");
+            Assert.Contains("toast: " + RestRequestHandler.ConnectionErrorMessage, screen);
+        }
+
+        [Fact]
         public void The_home_lists_the_campuses_and_a_row_opens_it_with_its_programmes_without_an_error()
         {
             device.Start();
@@ -109,6 +119,22 @@ namespace Jack.Mobile.Tests
             screen = device.Run("click tvTitle#1");
             Assert.Contains("== ProgramasDetalleActivity: \"Contabilidad y Finanzas\"", screen);
             Assert.Contains("== SedesDetalleActivity: \"Sede Sur\"", device.Run("up"));
+        }
+
+        [Fact]
+        public void On_a_device_in_Spanish_the_map_marks_the_campus_where_it_is()
+        {
+            // Spanish writes decimals with a comma; the campus's coordinates have a dot.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("es-CO");
+            try
+            {
+                device.Start();
+                Assert.Contains("markers: \"Sede Sur\" at 4.5709,-74.123", device.Run("start SedesDetalleActivity sede=3"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]
