@@ -14,11 +14,11 @@ namespace DRAROLIO.Jack.Mobile
 
         public DatabaseManager()
         {
-            var publicApplicationPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            var personalFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // The database file sits in the app's personal folder, which is private to the app.
             // Without FullMutex sqlite-net locks the connection for each call, so the transactions of
             // two refreshes at once do not interleave.
-            Connection = new SQLiteAsyncConnection(System.IO.Path.Combine(publicApplicationPath, DB_FILE), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
+            Connection = new SQLiteAsyncConnection(System.IO.Path.Combine(personalFolderPath, DB_FILE), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
             // The tables exist before the constructor returns, so every other method can assume
             // them.
             InitDatabase();
@@ -75,8 +75,7 @@ namespace DRAROLIO.Jack.Mobile
         /// </summary>
         public async Task<List<SeccionMenu>> GetSeccionesMenu()
         {
-            var MenuItems = await Connection.Table<SeccionMenu>().OrderBy(n => n.Codigo).ToListAsync();
-            return MenuItems;
+            return await Connection.Table<SeccionMenu>().OrderBy(n => n.Codigo).ToListAsync();
         }
 
         /// <summary>
@@ -108,16 +107,14 @@ namespace DRAROLIO.Jack.Mobile
 
         public async Task<List<News>> GetNews()
         {
-            var res = await Connection.Table<News>().OrderByDescending(n => n.Date).ToListAsync();
-            return res;
+            return await Connection.Table<News>().OrderByDescending(n => n.Date).ToListAsync();
         }
 
         public async Task<List<News>> GetNews(int pageNumber, int pageSize)
         {
             // pageNumber is 1-based: page 3 of size 10 skips 20 rows and takes rows 21 to 30. A
             // pageNumber of 0 or less gives a negative skip.
-            var res = await Connection.Table<News>().OrderByDescending(n => n.Date).Skip(pageSize * (pageNumber - 1)).Take(pageSize).ToListAsync();
-            return res;
+            return await Connection.Table<News>().OrderByDescending(n => n.Date).Skip(pageSize * (pageNumber - 1)).Take(pageSize).ToListAsync();
         }
 
         public async Task<News> GetLastNewsItem()
