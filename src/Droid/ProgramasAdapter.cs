@@ -33,15 +33,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
         {
             if(this.programas.Count > 0)
             {
-                return 1;
+                return (int)ItemViewType.Normal;
             }
 
-            return -1;
+            return (int)ItemViewType.NotData;
         }
 
 		public override RecyclerView.ViewHolder OnCreateViewHolder (ViewGroup parent, int viewType)
 		{
-            if (viewType == -1)
+            if (viewType == (int)ItemViewType.NotData)
             {
                 View emptyRow = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.SinResultados, parent, false);
                 return new LoadingViewHolder(emptyRow);
