@@ -35,7 +35,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             var height = this.Resources.DisplayMetrics.HeightPixels;
             // Caps the logo at 60% of the screen height; for example, 1920 px tall gives a maximum
             // of 1152 px.
-            logoView.SetMaxHeight(System.Convert.ToInt32((double)height * 0.6));
+            logoView.SetMaxHeight(System.Convert.ToInt32(height * 0.6));
             // Adjusting view bounds keeps the aspect ratio while the height cap applies.
             logoView.SetAdjustViewBounds(true);
 

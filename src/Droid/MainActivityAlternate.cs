@@ -312,7 +312,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             // Remember the vertical offset
             int absOffset = System.Math.Abs(verticalOffset);
             // Calculate a percent offset based upon the size of the CollapsingToolbar
-            float percentOffset = System.Math.Abs((float)(scrollRange - absOffset) / (float)scrollRange);
+            float percentOffset = System.Math.Abs((float)(scrollRange - absOffset) / scrollRange);
 
             // Change the icon container opacity to the percent offset
             iconContainer.Alpha = percentOffset;

@@ -41,7 +41,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             // Only tall screens resize the buttons: (561 - 10) / 3 = 183 dp each, so three rows
             // fill the height; smaller screens keep the layout's sizes.
             if (heightDP > 490) {
-                int buttonSize = (int)((heightDP - 10) /3);
+                int buttonSize = (heightDP - 10) /3;
                 int buttonSizePixels = AndroidUtils.DPToPixels(Activity, buttonSize);
 
                 btnResultados.LayoutParameters.Height = buttonSizePixels;
