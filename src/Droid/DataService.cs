@@ -351,8 +351,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         public async Task<int> CountSecciones()
         {
-            int count = await dbManager.CountSecciones();            
-            return count;
+            return await dbManager.CountSecciones();
         }
 
     }

@@ -22,8 +22,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         {
             // Read before base.OnCreate so the flag is set before the base class builds the
             // layout.
-            bool locationNotification = Intent.GetBooleanExtra("notification", false);
-            this.RefreshNotification = locationNotification;
+            this.RefreshNotification = Intent.GetBooleanExtra("notification", false);
             Settings.NotificationsUnread = 0;
             base.OnCreate(savedInstanceState);
         }
