@@ -22,7 +22,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public static string GetPath(Context context, Android.Net.Uri uri) {
             // Document URIs exist only from API 19 (KitKat); older versions or plain URIs take the
             // scheme branch below.
-            if ((int)Build.VERSION.SdkInt >= 19 && DocumentsContract.IsDocumentUri(context, uri)) {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat && DocumentsContract.IsDocumentUri(context, uri)) {
                 if (IsExternalStorageDocument(uri)) {
                     // An external-storage id looks like "primary:DCIM/a.jpg" and maps to the
                     // external root plus "DCIM/a.jpg"; volumes other than primary get null.

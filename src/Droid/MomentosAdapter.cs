@@ -31,7 +31,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         public override int GetItemViewType(int position)
         {
             // Every item uses the same view type.
-            return 1;
+            return (int)ItemViewType.Normal;
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
