@@ -25,7 +25,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         protected override void OnRegistered(Context context, string registrationId)
         {
-            Log.Verbose("PushSharp-GCM", "GCM Registered: " + registrationId);
+            Log.Verbose(PushHandlerBroadcastReceiver.TAG, "GCM Registered: " + registrationId);
 
             var apiUrl = context.Resources.GetString(Resource.String.JackClienteApiUrl);
             // The flag and the id are set only after the API call finishes without an exception,
@@ -41,7 +41,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         protected override void OnUnRegistered(Context context, string registrationId)
         {
-            Log.Verbose("PushSharp-GCM", "GCM Unregistered: " + registrationId);
+            Log.Verbose(PushHandlerBroadcastReceiver.TAG, "GCM Unregistered: " + registrationId);
 
             var apiUrl = context.Resources.GetString(Resource.String.JackClienteApiUrl);
 
@@ -58,7 +58,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         protected override void OnMessage(Context context, Intent intent)
         {
-            Log.Info("PushSharp-GCM", "GCM Message Received!");
+            Log.Info(PushHandlerBroadcastReceiver.TAG, "GCM Message Received!");
 
             var msg = new StringBuilder();
 
@@ -87,14 +87,14 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
         protected override bool OnRecoverableError(Context context, string errorId)
         {
-            Log.Warn("PushSharp-GCM", "Recoverable Error: " + errorId);
+            Log.Warn(PushHandlerBroadcastReceiver.TAG, "Recoverable Error: " + errorId);
 
             return base.OnRecoverableError(context, errorId);
         }
 
         protected override void OnError(Context context, string errorId)
         {
-            Log.Error("PushSharp-GCM", "GCM Error: " + errorId);
+            Log.Error(PushHandlerBroadcastReceiver.TAG, "GCM Error: " + errorId);
         }
 
         void CreateNotification(string title, string desc)
