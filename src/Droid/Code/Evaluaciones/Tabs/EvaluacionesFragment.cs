@@ -1,385 +1,486 @@
 using System;
 using System.Linq;
-using System.Collections.Generic;
 
-using Android.OS;
-using Android.Views;
-using Android.Widget;
+using Android.App;
+using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Text;
+using Android.Text.Style;
+using Android.Views;
+using Android.Widget;
 using Android.Support.V7.Widget;
 using Android.Support.V4.App;
-using Android.Net;
-using Android.Content;
-using Android.Util;
 
 using Java.Lang;
+using Newtonsoft.Json;
+using RestSharp;
+
+
+using Plugin.Settings;
+using Settings = DRAROLIO.Jack.Mobile.Droid.Settings;
+using Java.Security;
 
 namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 {
-    /// <summary>
-    /// Turns off vertical scrolling so the list does not scroll on its own inside the tab.
-    /// </summary>
-    class CustiomLineraLayoutManager : LinearLayoutManager
-    {
-        public CustiomLineraLayoutManager(Context context) : base(context)
-        {
-        }
-
-        public override bool CanScrollVertically()
-        {
-            return false;
-        }
-    }
-    public class EvaluacionesFragmentTest : Fragment
+    public class EvaluacionesFragment : Android.Support.V4.App.Fragment
     {
         public ConfiguracionEvaluacion info;
-
         public int indiceEstudiante;
+        View detalleNotas;
 
-        RecyclerView rootView2;
-        TextView observaciones, inasistencias, promedio;
+        LinearLayout rootView;
+        TextView observaciones;
+        TextView inasistencias;
+        TextView promedio;
         ImageView btnObservaciones;
-        CardView ViewTextInas, viewObservaciones, viewPromedio;
+        CardView ViewTextInas;
+        CardView viewObservaciones;
+        CardView viewPromedio;
+
+
+
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.evaluacion_tab, container, false);
+            View view = inflater.Inflate(Resource.Layout.layout_notas, container, false);
+            rootView = view.FindViewById<LinearLayout>(Resource.Id.tableLayout);
+            observaciones = view.FindViewById<TextView>(Resource.Id.tvEvaluacionGeneralObservaciones);
+            promedio = view.FindViewById<TextView>(Resource.Id.tvEvaluacionGeneralPromedio);
+            btnObservaciones = view.FindViewById<ImageView>(Resource.Id.arrowObservaciones);
+            inasistencias = view.FindViewById<TextView>(Resource.Id.inaEntTV);
+            ViewTextInas = view.FindViewById<CardView>(Resource.Id.IdViewInas);
+            viewObservaciones = view.FindViewById<CardView>(Resource.Id.IdViewObservaciones);
+            viewPromedio = view.FindViewById<CardView>(Resource.Id.IdViewPomedio);
 
-            this.rootView2 = view.FindViewById<RecyclerView>(Resource.Id.notas_lst);
-            this.observaciones = view.FindViewById<TextView>(Resource.Id.observaciones);
-            this.promedio = view.FindViewById<TextView>(Resource.Id.promedio);
-            this.btnObservaciones = view.FindViewById<ImageView>(Resource.Id.evaluacion_observaciones_editar);
-            this.inasistencias = view.FindViewById<TextView>(Resource.Id.inasistencias);
-            this.ViewTextInas = view.FindViewById<CardView>(Resource.Id.evaluacion_tab_inasistencias);
-            this.viewObservaciones = view.FindViewById<CardView>(Resource.Id.evaluacion_observaciones);
-            this.viewPromedio = view.FindViewById<CardView>(Resource.Id.card_evaluacion_promedio);
 
-            var layoutManager = new CustiomLineraLayoutManager(Activity);
-            this.rootView2.SetLayoutManager(layoutManager);
 
-            // A null Tag means the observation is read-only; the Tag holds the column index.
             btnObservaciones.Click += (sender, e) =>
             {
-                if (observaciones.Tag != null)
-                    new EditObservacionesDialog(info, (int)observaciones.Tag, indiceEstudiante, this, view)
-                        .Show(Activity.SupportFragmentManager.BeginTransaction(), "obs_dialog");
+                if (observaciones.Tag == null) return;
             };
+
             ViewTextInas.Click += (sender, e) =>
             {
-                if (inasistencias.Tag != null)
-                    new EditInasistenciasDialog(info, (int)inasistencias.Tag, indiceEstudiante, this, view)
-                        .Show(Activity.SupportFragmentManager.BeginTransaction(), "inas_dialog");
-                else
+
+                if (inasistencias.Tag == null)
                     Toast.MakeText(Activity, "Inasistencia no modificable", ToastLength.Short).Show();
+                else
+                    return;
             };
 
-            this.CargarVistaNotas();
+
+
+
+
+            CargarVistaNotas();
             return view;
         }
+
         public EvaluacionesInasistenciaActivity DetalleActivity
         {
-            get { return ((EvaluacionesInasistenciaActivity)Activity); }
+            get { return (EvaluacionesInasistenciaActivity)Activity; }
         }
 
-        /// <summary>
-        /// On first use it fetches the evaluation table asynchronously, stores it on the activity
-        /// and calls itself again on the UI thread; on that second pass the else branch draws the
-        /// data.
-        /// </summary>
         public void CargarVistaNotas()
         {
-            var service = new EvaluacionesService(JackApplication.AplentId);
 
-            if (this.DetalleActivity.infoEvaluacion == null)
+
+
+            var service = new EvaluacionesService(JackApplication.AplentId);
+            if (DetalleActivity.infoEvaluacion == null)
             {
-                service.GetDetalleTablaEvaluacion(this.DetalleActivity.PlanAcademico, "Inicial", this.DetalleActivity.MatriculaPlan, Settings.IdSesion)
-                .ContinueWith(t =>
+                service.GetDetalleTablaEvaluacion(DetalleActivity.PlanAcademico, "Inicial", DetalleActivity.MatriculaPlan, Settings.IdSesion).ContinueWith(t =>
                 {
+
+
                     if (t.Exception != null)
                     {
+
                         Activity.RunOnUiThread(() =>
                         {
                             ((JackApplication)Activity.Application).LogException(t.Exception);
-
-
                             if (t.Exception.InnerException.Message.Contains("conexión a internet"))
+                            {
                                 Toast.MakeText(Activity, t.Exception.InnerException.Message, ToastLength.Long).Show();
+                            }
                             else
+                            {
                                 Toast.MakeText(Activity, "Ocurrió un error al consultar las notas del estudiante, por favor intentelo nuevamente.", ToastLength.Long).Show();
-                            // A failed fetch closes the whole screen.
+                            }
+
+
                             Activity.Finish();
                         });
                         return;
                     }
-
-                    DetalleActivity.infoEvaluacion = t.Result;
-                    DetalleActivity.infoEvaluacion.IdSesion = Settings.IdSesion;
-                    DetalleActivity.infoEvaluacion.plaaca_consecutivoP = this.DetalleActivity.PlanAcademico;
-                    Activity.RunOnUiThread(() =>
-                    {
-                        CargarVistaNotas();
-                    });
-                });
-            }
-            else
-            {
-                info = DetalleActivity.infoEvaluacion;
-                Activity.RunOnUiThread(() =>
-                {
-                    // Status '3' sets the subject grade to 0 in the activity's list.
-                    if (info.Estudiantes[indiceEstudiante].matpla_estado == '3')
-                    {
-                        this.DetalleActivity.info[DetalleActivity.indiceEstudiante].Nota_asignatura = 0;
-                        this.DetalleActivity.info[DetalleActivity.indiceEstudiante].matpla_estado = info.Estudiantes[indiceEstudiante].matpla_estado;
-                    }
-
-                    rootView2.Visibility = ViewStates.Visible;
-                    viewPromedio.Visibility = ViewStates.Visible;
-
-                    if (!DetalleActivity.infoEvaluacion.InasistenciaDetallada)
-                    {
-                        ViewTextInas.Visibility = ViewStates.Visible;
-                    }
-                    rootView2.RemoveAllViews();
-
-                    ViewGroup currentParent = (ViewGroup)rootView2.Parent;
-
-                    var columnas = new List<ColumnaEvaluacion>();
-
-                    var columnasParametros = new List<ColumnaEvaluacion>();
-
-                    // Parameter columns that have an IdRelacion wait in columnasParametros until
-                    // the average column they point to appears. That average column then takes
-                    // them as children, so those children must come before their parent in
-                    // Columnas.
-                    foreach (var itemColumn in info.Columnas.Where(c => c.Tipo == "ParametroEvaluacion" || c.Tipo == "PromedioParametro").ToList())
-                    {
-                        if (itemColumn.Tipo == "ParametroEvaluacion")
-                        {
-                            if (itemColumn.IdRelacion != null)
-                                columnasParametros.Add(itemColumn);
-                            else
-                                columnas.Add(itemColumn);
-                        }
-                        else if (itemColumn.Tipo == "PromedioParametro")
-                        {
-                            // A PromedioParametro column with no children pending is left out.
-                            if (itemColumn.Id == columnasParametros.FirstOrDefault()?.IdRelacion)
-                            {
-                                columnas.Add(itemColumn);
-                                // The table is cached on the activity, so a redraw starts the
-                                // children afresh rather than adding them twice.
-                                itemColumn.hijos.Clear();
-                                itemColumn.hijos.AddRange(columnasParametros);
-                                columnasParametros.Clear();
-                            }
-                        }
-
-                    }
-
-
-                    if (columnas.Count > 0)
-                    {
-                        viewObservaciones.Visibility = ViewStates.Visible;
-                        Android.Util.DisplayMetrics outMetrics = Resources.DisplayMetrics;
-                        // The screen width is converted to dp before it is given to the adapter.
-                        int ancho = AndroidUtils.PixelsToDp(this.Context, outMetrics.WidthPixels);
-
-
-                        var adapter = new EvaluacionesAdapter(info, columnas, rootView2, Activity, this, Activity.SupportFragmentManager, ancho);
-                        rootView2.SetAdapter(adapter);
-
-
-                        if (!DetalleActivity.infoEvaluacion.InasistenciaDetallada)
-                        {
-                            // Assumes an InasistenciasAcumuladas column exists; if it does not,
-                            // IndexOf returns -1 and the lookup that follows fails.
-                            var colInas = info.Columnas.FirstOrDefault(c => c.Tipo == "InasistenciasAcumuladas");
-                            var indInas = info.Columnas.IndexOf(colInas);
-                            var datoInas = info.Datos[indiceEstudiante][indInas];
-                            inasistencias.Text = info.Datos[indiceEstudiante][indInas].Valor.ToString();
-                            if (datoInas.Editable && (!info.Cerrado))
-                            {
-                                inasistencias.Tag = indInas;
-                            }
-                            else if (!info.InasistenciaDetallada)
-                            {
-                                inasistencias.Background = null;
-                            }
-                        }
-
-                        var colObs = info.Columnas.FirstOrDefault(c => c.Tipo == "Observaciones");
-                        var indObs = info.Columnas.IndexOf(colObs);
-                        var datoObs = info.Datos[indiceEstudiante][indObs];
-                        this.observaciones.Text = (string)datoObs.Valor;
-                        if (datoObs.Editable && (!info.Cerrado))
-                        {
-                            observaciones.Tag = indObs;
-                        }
-                        else
-                        {
-                            btnObservaciones.Visibility = ViewStates.Gone;
-                        }
-
-                    }
-
-                    var promValue = this.DetalleActivity.info[DetalleActivity.indiceEstudiante].Nota_asignatura;
-                    // Each '#' in the format becomes '0' so that digits always show; for example
-                    // "#.##" becomes "0.00", and 3.5 is shown as "3.50". A null value is shown as
-                    // an empty string.
-                    var prom = string.Format("{0:" + info.FormatoAcumulados.Replace("#", "0") + "}", promValue);
-
-                    this.promedio.Text = prom;
-                    // Red means below NotaMinimaAprobacion, green means at or above it, and grey
-                    // means there is no grade.
-                    if (promValue != null)
-                    {
-                        if (promValue < (double?)info.NotaMinimaAprobacion)
-                        {
-                            promedio.SetBackgroundResource(Resource.Drawable.round_corner_red);
-                            promedio.SetTextColor(Resources.GetColor(Resource.Color.red));
-                        }
-                        else
-                        {
-                            promedio.SetBackgroundResource(Resource.Drawable.round_corner_verdenosotros);
-                            promedio.SetTextColor(Resources.GetColor(Resource.Color.verde));
-                        }
-                    }
                     else
                     {
-                        promedio.SetBackgroundResource(Resource.Drawable.round_corner_gris);
+                        DetalleActivity.infoEvaluacion = t.Result;
                     }
+                    DetalleActivity.infoEvaluacion.IdSesion = Settings.IdSesion;
+                    DetalleActivity.infoEvaluacion.plaaca_consecutivoP = DetalleActivity.PlanAcademico;
 
-                    this.DetalleActivity.container.Visibility = ViewStates.Visible;
-                    this.DetalleActivity.progressBar.Visibility = ViewStates.Invisible;
-                    this.DetalleActivity.tabs.Visibility = ViewStates.Visible;
-                    this.DetalleActivity.separator.Visibility = ViewStates.Visible;
+                    Activity.RunOnUiThread(() => CargarVistaNotas());
+
+
+
                 });
 
+                return;
             }
+
+            info = DetalleActivity.infoEvaluacion;
+
+
+            Activity.RunOnUiThread(() =>
+            {
+
+                if (info.Estudiantes[indiceEstudiante].matpla_estado == '3')
+                {
+                    DetalleActivity.info[DetalleActivity.indiceEstudiante].Nota_asignatura = 0;
+                    DetalleActivity.info[DetalleActivity.indiceEstudiante].matpla_estado = info.Estudiantes[indiceEstudiante].matpla_estado;
+                }
+                viewObservaciones.Visibility = ViewStates.Visible;
+
+                viewPromedio.Visibility = ViewStates.Visible;
+
+                if (DetalleActivity.infoEvaluacion.InasistenciaDetallada == false)
+                {
+                    ViewTextInas.Visibility = ViewStates.Visible;
+
+                }
+                rootView.RemoveAllViews();
+                ViewGroup currentParent = (ViewGroup)rootView.Parent;
+                for (int i = 0; i < info.Columnas.Count; i++)
+                {
+
+                    var columna = info.Columnas[i];
+                    switch (columna.Tipo)
+                    {
+                        case "PromedioParametro":
+
+                            //Region Promedio
+
+                            ViewGroup parrentview = currentParent;
+                            SpannableString title = new SpannableString(info.Encabezado[1].Celdas[i].Titulo);
+                            title.SetSpan(new ForegroundColorSpan(Resources.GetColor(Resource.Color.colorPrimary)), 0, title.Length(), SpanTypes.ExclusiveExclusive);
+
+                            parrentview.FindViewById<TextView>(Resource.Id.nombreParametroTV).Append(title);
+
+                            var parametro = parrentview.FindViewById<TextView>(Resource.Id.notaParametroTV);
+                            parametro.SetBackgroundResource(Resource.Drawable.layout_shape_evaluaciones_generado);
+                            parametro.Tag = "indice" + i.ToString();
+                            parametro.Text = info.Datos[indiceEstudiante][i].Valor != null ? string.Format($"{{0:{info.FormatoNotas.Replace("#", "0")}}}", info.Datos[indiceEstudiante][i].Valor) : "";
+
+                            if (!string.IsNullOrEmpty(parametro.Text))
+                            {
+                                var Nota = double.Parse(parametro.Text);
+                                if (Nota < info.NotaMinimaAprobacion)
+                                {
+                                    parametro.SetTextColor(Resources.GetColor(Resource.Color.alerta));
+
+                                }
+                                else
+                                {
+                                    parametro.SetTextColor(Resources.GetColor(Resource.Color.textColorTitle));
+
+                                }
+
+                            }
+                            else
+                            {
+                                parametro.Text = "";
+                            }
+
+                            currentParent = (ViewGroup)rootView.Parent;
+
+
+                            break;
+
+                        case "InasistenciasAcumuladas":
+
+                            var inasistenciaCol = info.Datos[indiceEstudiante][i];
+                            //Region Inasistencias.
+                            inasistencias.Text = info.Datos[indiceEstudiante][i].Valor.ToString();
+                            if (inasistenciaCol.Editable && !info.Cerrado)
+                            {
+
+                                inasistencias.Tag = i;
+                            }
+                            else
+                            {
+                                if (info.InasistenciaDetallada)
+                                {
+                                    continue;
+                                }
+                                else
+                                {
+                                    inasistencias.Background = null;
+                                }
+
+                            }
+                            break;
+
+
+                        case "Observaciones":
+                            var observacionesCol = info.Datos[indiceEstudiante][i];
+
+                            //Region Observaciones
+                            observaciones.Text = (string)observacionesCol.Valor;
+                            if (observacionesCol.Editable && !info.Cerrado)
+                            {
+
+                                observaciones.Tag = i;
+                            }
+                            else
+                            {
+                                btnObservaciones.Visibility = ViewStates.Gone;
+                            }
+                            break;
+
+                        case "Promedio":
+                            var valorPromedio = info.Datos[indiceEstudiante][i].Valor;
+                            var textoPromedio = string.Format($"{{0:{info.FormatoAcumulados.Replace("#", "0")}}}", valorPromedio);
+                            promedio.Text = textoPromedio.ToString();
+                            if (valorPromedio == null)
+                            {
+                                continue;
+                            }
+
+                            var notaPromedio = (double)valorPromedio;
+                            if (notaPromedio < info.NotaMinimaAprobacion)
+                            {
+                                promedio.SetTextColor(Resources.GetColor(Resource.Color.alerta));
+                            }
+                            else
+                            {
+                                promedio.SetTextColor(Resources.GetColor(Resource.Color.textColorTitle));
+                            }
+                            break;
+
+                        case "ParametroEvaluacion":
+
+                            var hasParent = false;
+                            if (columna.IdRelacion != null)
+                            {
+
+                                if (currentParent == rootView.Parent)
+                                {
+                                    var aaa = Activity.LayoutInflater.Inflate(Resource.Layout.layout_asignatura_nota, currentParent, false);
+                                    aaa.FindViewById<TextView>(Resource.Id.nombreParametroTV).Text = info.Encabezado[0].Celdas[i].Titulo + " ";
+
+                                    rootView.FindViewById<ViewGroup>(Resource.Id.tableLayout).AddView(aaa);
+                                    currentParent = (ViewGroup)aaa;
+
+
+                                }
+
+                                hasParent = true;
+
+
+                            }
+
+
+                            View paramView = Activity.LayoutInflater.Inflate(Resource.Layout.layout_row_notas, currentParent, false);
+                            TextView tipoTV = paramView.FindViewById<TextView>(Resource.Id.indicadorTV);
+                            TextView displayNotaTV = paramView.FindViewById<TextView>(Resource.Id.indNotaTV);
+                            TextView porcenTV = paramView.FindViewById<TextView>(Resource.Id.porcenTV);
+                            paramView.Tag = info.Estudiantes[indiceEstudiante].per_codigoP;
+
+                            var datoNota = info.Datos[indiceEstudiante][i];
+
+
+
+
+                            if (!hasParent)
+                            {
+                                tipoTV.SetTypeface(null, TypefaceStyle.Bold);
+                                displayNotaTV.SetTypeface(null, TypefaceStyle.Bold);
+                            }
+
+                            tipoTV.Text = info.Encabezado[hasParent ? 1 : 0].Celdas[i].Titulo + " ";
+
+                            SpannableString porcentaje = new SpannableString(info.Encabezado.Last().Celdas[i].Titulo);
+                            porcentaje.SetSpan(new ForegroundColorSpan(Resources.GetColor(Resource.Color.colorPrimary)), 0, porcentaje.Length(), SpanTypes.ExclusiveExclusive);
+
+                            tipoTV.Append(porcentaje);
+
+                            if (datoNota.Valor != null)
+                            {
+
+                                displayNotaTV.Text = string.Format($"{{0:{info.FormatoNotas.Replace("#", "0")}}}", datoNota.Valor);
+                                var valorNumerico = (double)datoNota.Valor;
+                                if (valorNumerico < info.NotaMinimaAprobacion)
+                                {
+                                    displayNotaTV.SetTextColor(Resources.GetColor(Resource.Color.alerta));
+
+                                }
+                                else
+                                {
+                                    displayNotaTV.SetTextColor(Resources.GetColor(Resource.Color.textColorTitle));
+
+                                }
+
+
+                            }
+                            else
+                            {
+                                displayNotaTV.Text = "";
+                            }
+
+                            if (datoNota.Editable && !info.Cerrado && info.Estudiantes[indiceEstudiante].matpla_estado != '3')
+                            {
+                                displayNotaTV.SetBackgroundResource(Resource.Drawable.layout_shape_evaluaciones_notas);
+                                displayNotaTV.Tag = i;
+                                paramView.Click += (sender, e) =>
+                                {
+                                    return;
+                                };
+
+
+
+                            }
+                            else
+                            {
+                                if (!string.IsNullOrEmpty(datoNota.JustificacionEditable))
+                                {
+                                    paramView.Click += (sender, e) =>
+                                    {
+
+                                        Toast.MakeText(LayoutInflater.From(Activity).Context, datoNota.JustificacionEditable, ToastLength.Short).Show();
+                                    };
+
+
+                                }
+
+
+
+                            }
+
+                            Activity.RunOnUiThread(() =>
+                            {
+
+                                currentParent.FindViewById<ViewGroup>(Resource.Id.tableLayout).AddView(paramView);
+
+                            });
+
+
+                            break;
+
+                        default:
+                            break;
+                    }
+                }
+
+                DetalleActivity.container.Visibility = ViewStates.Visible;
+                DetalleActivity.progressBar.Visibility = ViewStates.Invisible;
+                DetalleActivity.tabs.Visibility = ViewStates.Visible;
+                DetalleActivity.separator.Visibility = ViewStates.Visible;
+
+            });
+
         }
 
 
-
-        /// <summary>
-        /// Redraws one grade cell, its parent average cell (found by the tag "indice"+column index)
-        /// and the overall average, then copies that average back to the activity.
-        /// </summary>
         public void CargarEstudianteNota(ConfiguracionEvaluacion info, int indiceEstudiante, int indiceColumna, View paramView, LinearLayout currentParent)
         {
-            var estudiante = info.Estudiantes[indiceEstudiante].per_codigoP;
 
-            TextView nombre = paramView.FindViewById<TextView>(Resource.Id.nombre);
-            // The adapter binds a grade inside a group to vNotaDetalle and a top-level one to
-            // custom_notes_note.
-            TextView nota = paramView.FindViewById<TextView>(info.Columnas[indiceColumna].IdRelacion != null ? Resource.Id.vNotaDetalle : Resource.Id.custom_notes_note);
-            TextView porcentaje = paramView.FindViewById<TextView>(Resource.Id.porcentaje);
+
+            var per_codigo = info.Estudiantes[indiceEstudiante].per_codigoP;
+            var columna = info.Columnas[indiceColumna];
+            var tipoTV = paramView.FindViewById<TextView>(Resource.Id.indicadorTV);
+            var displayNotaTV = paramView.FindViewById<TextView>(Resource.Id.indNotaTV);
+            var porcenTV = paramView.FindViewById<TextView>(Resource.Id.porcenTV);
+
             paramView.Tag = info.Estudiantes[indiceEstudiante].per_codigoP;
 
-            var dato = info.Datos[indiceEstudiante][indiceColumna];
-            if (dato.Valor != null)
+
+            var datoNota = info.Datos[indiceEstudiante][indiceColumna];
+
+            if (datoNota.Valor != null)
             {
-                nota.Text = string.Format("{0:" + info.FormatoNotas.Replace("#", "0") + "}", dato.Valor);
-                if (Convert.ToDouble(dato.Valor) < (double?)info.NotaMinimaAprobacion)
+
+                displayNotaTV.Text = string.Format($"{{0:{info.FormatoNotas.Replace("#", "0")}}}", datoNota.Valor);
+                var valorNumerico = (double)datoNota.Valor;
+                if (valorNumerico < info.NotaMinimaAprobacion)
                 {
-                    nota.SetTextColor(Resources.GetColor(Resource.Color.red));
+                    displayNotaTV.SetTextColor(Resources.GetColor(Resource.Color.alerta));
+
+
                 }
                 else
                 {
-                    nota.SetTextColor(Resources.GetColor(Resource.Color.verde));
+                    displayNotaTV.SetTextColor(Resources.GetColor(Resource.Color.textColorTitle));
+
+
                 }
+
+
             }
             else
             {
-                nota.Text = "";
+                displayNotaTV.Text = "";
             }
 
-            var columna = info.Columnas[indiceColumna];
+
             if (columna.IdRelacion != null)
             {
-                var colPadre = info.Columnas.FirstOrDefault(c =>
-                     c.Id == columna.IdRelacion);
+                var columnaParametro = info.Columnas.FirstOrDefault(c => c.Id == columna.IdRelacion);
+                var indiceParametro = info.Columnas.IndexOf(columnaParametro);
 
-                var indColPadre = info.Columnas.IndexOf(colPadre);
+                var parrentParametro = (TextView)currentParent.FindViewWithTag($"indice{indiceParametro}");
 
+                parrentParametro.Text = info.Datos[indiceEstudiante][indiceParametro].Valor != null ? string.Format($"{{0:{info.FormatoNotas.Replace("#", "0")}}}", info.Datos[indiceEstudiante][indiceParametro].Valor) : "";
 
-
-                var textNota = (TextView)currentParent.FindViewWithTag("indice" + indColPadre);
-                textNota.Text = info.Datos[indiceEstudiante][indColPadre].Valor != null ? string.Format("{0:" + info.FormatoNotas.Replace("#", "0") + "}", info.Datos[indiceEstudiante][indColPadre].Valor) : "";
-
-                if (!string.IsNullOrEmpty(textNota.Text))
+                if (!string.IsNullOrEmpty(parrentParametro.Text))
                 {
-                    // The formatted text is parsed back into a number, so the format must produce
-                    // something double.Parse can read in the current culture.
-                    if (double.Parse(textNota.Text) < (double?)info.NotaMinimaAprobacion)
+                    var Nota = double.Parse(parrentParametro.Text);
+                    if (Nota < info.NotaMinimaAprobacion)
                     {
-                        textNota.SetTextColor(Resources.GetColor(Resource.Color.red));
+                        parrentParametro.SetTextColor(Resources.GetColor(Resource.Color.alerta));
+
                     }
                     else
                     {
-                        textNota.SetTextColor(Resources.GetColor(Resource.Color.verde));
+                        parrentParametro.SetTextColor(Resources.GetColor(Resource.Color.textColorTitle));
+
                     }
+
                 }
                 else
                 {
-                    textNota.Text = "";
+                    parrentParametro.Text = "";
                 }
+
             }
-            var colProm = info.Columnas.FirstOrDefault(
-                        c => c.Tipo == "Promedio");
+            var colPromedio = info.Columnas.FirstOrDefault(c => c.Tipo == "Promedio");
+            var promedioValor = colPromedio == null ? (double?)null : (double?)info.Datos[indiceEstudiante][info.Columnas.IndexOf(colPromedio)].Valor;
+            var acte = string.Format($"{{0:{info.FormatoAcumulados.Replace("#", "0")}}}", promedioValor);
+            promedio.Text = acte.ToString();
 
-            var promedioValue = (double?)null;
-            if (colProm != null)
-            {
-
-
-                // A whole number arrives as a long, so it is converted rather than cast.
-                var valorPromedio = info.Datos[indiceEstudiante][info.Columnas.IndexOf(colProm)].Valor;
-                promedioValue = valorPromedio == null ? (double?)null : Convert.ToDouble(valorPromedio);
-            }
-
-
-            var prom = string.Format("{0:" + info.FormatoAcumulados.Replace("#", "0") + "}", promedioValue);
-
-            this.promedio.Text = prom + "";
-            if (promedioValue != null)
-            {
-                if (promedioValue < (double?)info.NotaMinimaAprobacion)
-                {
-                    promedio.SetBackgroundResource(Resource.Drawable.round_corner_red);
-                    promedio.SetTextColor(Resources.GetColor(Resource.Color.red));
-                }
-                else
-                {
-                    promedio.SetBackgroundResource(Resource.Drawable.round_corner_verdenosotros);
-                    promedio.SetTextColor(Resources.GetColor(Resource.Color.verde));
-                }
-            }
-            else
-            {
-                promedio.SetBackgroundResource(Resource.Drawable.round_corner_gris);
-            }
-
-            // The stored grade is parsed from the formatted text, so it keeps the rounding of
-            // FormatoAcumulados; for example 3.456 formatted as "0.0" is stored as 3.5.
-            this.DetalleActivity.info[DetalleActivity.indiceEstudiante].Nota_asignatura = string.IsNullOrEmpty(prom) ? (Single?)null : Single.Parse(prom);
+            DetalleActivity.info[DetalleActivity.indiceEstudiante].Nota_asignatura = string.IsNullOrEmpty(acte) ? (float?)null : float.Parse(acte);
         }
 
         public void CargarEstudianteObservacion(ConfiguracionEvaluacion info, int indiceEstudiante, int indiceColumna, View parent)
         {
-            TextView observaciones = parent.FindViewById<TextView>(Resource.Id.observaciones);
-            var dato = info.Datos[indiceEstudiante][indiceColumna];
-            observaciones.Text = (string)dato.Valor;
-            // Setting the Tag enables editing even if the cell was read-only before.
-            observaciones.Tag = indiceColumna;
+
+            var txtObservacionEnt = parent.FindViewById<TextView>(Resource.Id.tvEvaluacionGeneralObservaciones);
+            var obs = info.Datos[indiceEstudiante][indiceColumna];
+            txtObservacionEnt.Text = (string)obs.Valor;
+
+            txtObservacionEnt.Tag = indiceColumna;
         }
 
         public void CargarEstudianteInasistencia(ConfiguracionEvaluacion info, int indiceEstudiante, int indiceColumna, View parent)
         {
-            TextView inasistencias = parent.FindViewById<TextView>(Resource.Id.inasistencias);
-            var dato = info.Datos[indiceEstudiante][indiceColumna];
-            inasistencias.Text = dato.Valor.ToString();
-            inasistencias.Tag = indiceColumna;
+
+            var txtInasistenciaEnt = parent.FindViewById<TextView>(Resource.Id.inaEntTV);
+            var ina = info.Datos[indiceEstudiante][indiceColumna];
+            txtInasistenciaEnt.Text = ina.Valor.ToString();
+
+            txtInasistenciaEnt.Tag = indiceColumna;
         }
     }
 }
