@@ -64,7 +64,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             progressBar = rootView.FindViewById<ProgressBar>(Resource.Id.pbCarga);
             mainContainer = rootView.FindViewById<ScrollView>(Resource.Id.scrollViewContainer);
 
-            var llm = new CustiomLineraLayoutManager(Activity);
+            var llm = new NoScrollLinearLayoutManager(Activity);
             rootViewAsistencia2.SetLayoutManager(llm);
 
             CargarAsistencia();

@@ -20,9 +20,9 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
     /// <summary>
     /// Turns off vertical scrolling so the list does not scroll on its own inside the tab.
     /// </summary>
-    class CustiomLineraLayoutManager : LinearLayoutManager
+    class NoScrollLinearLayoutManager : LinearLayoutManager
     {
-        public CustiomLineraLayoutManager(Context context) : base(context)
+        public NoScrollLinearLayoutManager(Context context) : base(context)
         {
         }
 
@@ -54,7 +54,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
             this.viewObservaciones = view.FindViewById<CardView>(Resource.Id.evaluacion_observaciones);
             this.viewPromedio = view.FindViewById<CardView>(Resource.Id.card_evaluacion_promedio);
 
-            var layoutManager = new CustiomLineraLayoutManager(Activity);
+            var layoutManager = new NoScrollLinearLayoutManager(Activity);
             this.rootView2.SetLayoutManager(layoutManager);
 
             // A null Tag means the observation is read-only; the Tag holds the column index.
