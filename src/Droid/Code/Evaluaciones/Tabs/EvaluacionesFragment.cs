@@ -163,13 +163,13 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 
                             //Region Promedio
 
-                            ViewGroup parrentview = currentParent;
+                            ViewGroup parentView = currentParent;
                             SpannableString title = new SpannableString(info.Encabezado[1].Celdas[i].Titulo);
                             title.SetSpan(new ForegroundColorSpan(Resources.GetColor(Resource.Color.colorPrimary)), 0, title.Length(), SpanTypes.ExclusiveExclusive);
 
-                            parrentview.FindViewById<TextView>(Resource.Id.nombreParametroTV).Append(title);
+                            parentView.FindViewById<TextView>(Resource.Id.nombreParametroTV).Append(title);
 
-                            var parametro = parrentview.FindViewById<TextView>(Resource.Id.notaParametroTV);
+                            var parametro = parentView.FindViewById<TextView>(Resource.Id.notaParametroTV);
                             parametro.SetBackgroundResource(Resource.Drawable.layout_shape_evaluaciones_generado);
                             parametro.Tag = "indice" + i.ToString();
                             parametro.Text = info.Datos[indiceEstudiante][i].Valor != null ? string.Format($"{{0:{info.FormatoNotas.Replace("#", "0")}}}", info.Datos[indiceEstudiante][i].Valor) : "";
@@ -243,7 +243,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                         case "Promedio":
                             var valorPromedio = info.Datos[indiceEstudiante][i].Valor;
                             var textoPromedio = string.Format($"{{0:{info.FormatoAcumulados.Replace("#", "0")}}}", valorPromedio);
-                            promedio.Text = textoPromedio.ToString();
+                            promedio.Text = textoPromedio;
                             if (valorPromedio == null)
                             {
                                 continue;
@@ -268,11 +268,11 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 
                                 if (currentParent == rootView.Parent)
                                 {
-                                    var aaa = Activity.LayoutInflater.Inflate(Resource.Layout.layout_asignatura_nota, currentParent, false);
-                                    aaa.FindViewById<TextView>(Resource.Id.nombreParametroTV).Text = info.Encabezado[0].Celdas[i].Titulo + " ";
+                                    var encabezadoSuperior = Activity.LayoutInflater.Inflate(Resource.Layout.layout_asignatura_nota, currentParent, false);
+                                    encabezadoSuperior.FindViewById<TextView>(Resource.Id.nombreParametroTV).Text = info.Encabezado[0].Celdas[i].Titulo + " ";
 
-                                    rootView.FindViewById<ViewGroup>(Resource.Id.tableLayout).AddView(aaa);
-                                    currentParent = (ViewGroup)aaa;
+                                    rootView.FindViewById<ViewGroup>(Resource.Id.tableLayout).AddView(encabezadoSuperior);
+                                    currentParent = (ViewGroup)encabezadoSuperior;
 
 
                                 }
@@ -430,37 +430,37 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                 var columnaParametro = info.Columnas.FirstOrDefault(c => c.Id == columna.IdRelacion);
                 var indiceParametro = info.Columnas.IndexOf(columnaParametro);
 
-                var parrentParametro = (TextView)currentParent.FindViewWithTag($"indice{indiceParametro}");
+                var parentParametro = (TextView)currentParent.FindViewWithTag($"indice{indiceParametro}");
 
-                parrentParametro.Text = info.Datos[indiceEstudiante][indiceParametro].Valor != null ? string.Format($"{{0:{info.FormatoNotas.Replace("#", "0")}}}", info.Datos[indiceEstudiante][indiceParametro].Valor) : "";
+                parentParametro.Text = info.Datos[indiceEstudiante][indiceParametro].Valor != null ? string.Format($"{{0:{info.FormatoNotas.Replace("#", "0")}}}", info.Datos[indiceEstudiante][indiceParametro].Valor) : "";
 
-                if (!string.IsNullOrEmpty(parrentParametro.Text))
+                if (!string.IsNullOrEmpty(parentParametro.Text))
                 {
-                    var Nota = double.Parse(parrentParametro.Text);
+                    var Nota = double.Parse(parentParametro.Text);
                     if (Nota < info.NotaMinimaAprobacion)
                     {
-                        parrentParametro.SetTextColor(Resources.GetColor(Resource.Color.alerta));
+                        parentParametro.SetTextColor(Resources.GetColor(Resource.Color.alerta));
 
                     }
                     else
                     {
-                        parrentParametro.SetTextColor(Resources.GetColor(Resource.Color.textColorTitle));
+                        parentParametro.SetTextColor(Resources.GetColor(Resource.Color.textColorTitle));
 
                     }
 
                 }
                 else
                 {
-                    parrentParametro.Text = "";
+                    parentParametro.Text = "";
                 }
 
             }
             var colPromedio = info.Columnas.FirstOrDefault(c => c.Tipo == "Promedio");
             var promedioValor = colPromedio == null ? (double?)null : (double?)info.Datos[indiceEstudiante][info.Columnas.IndexOf(colPromedio)].Valor;
-            var acte = string.Format($"{{0:{info.FormatoAcumulados.Replace("#", "0")}}}", promedioValor);
-            promedio.Text = acte.ToString();
+            var textoPromedio = string.Format($"{{0:{info.FormatoAcumulados.Replace("#", "0")}}}", promedioValor);
+            promedio.Text = textoPromedio;
 
-            DetalleActivity.info[DetalleActivity.indiceEstudiante].Nota_asignatura = string.IsNullOrEmpty(acte) ? (float?)null : float.Parse(acte);
+            DetalleActivity.info[DetalleActivity.indiceEstudiante].Nota_asignatura = string.IsNullOrEmpty(textoPromedio) ? (float?)null : float.Parse(textoPromedio);
         }
 
         public void CargarEstudianteObservacion(ConfiguracionEvaluacion info, int indiceEstudiante, int indiceColumna, View parent)

@@ -37,7 +37,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 
         public int indiceEstudiante;
 
-        RecyclerView rootView2;
+        RecyclerView rootView;
         TextView observaciones, inasistencias, promedio;
         ImageView btnObservaciones;
         CardView ViewTextInas, viewObservaciones, viewPromedio;
@@ -45,7 +45,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
         {
             var view = inflater.Inflate(Resource.Layout.evaluacion_tab, container, false);
 
-            this.rootView2 = view.FindViewById<RecyclerView>(Resource.Id.notas_lst);
+            this.rootView = view.FindViewById<RecyclerView>(Resource.Id.notas_lst);
             this.observaciones = view.FindViewById<TextView>(Resource.Id.observaciones);
             this.promedio = view.FindViewById<TextView>(Resource.Id.promedio);
             this.btnObservaciones = view.FindViewById<ImageView>(Resource.Id.evaluacion_observaciones_editar);
@@ -55,7 +55,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
             this.viewPromedio = view.FindViewById<CardView>(Resource.Id.card_evaluacion_promedio);
 
             var layoutManager = new NoScrollLinearLayoutManager(Activity);
-            this.rootView2.SetLayoutManager(layoutManager);
+            this.rootView.SetLayoutManager(layoutManager);
 
             // A null Tag means the observation is read-only; the Tag holds the column index.
             btnObservaciones.Click += (sender, e) =>
@@ -133,16 +133,14 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                         this.DetalleActivity.info[DetalleActivity.indiceEstudiante].matpla_estado = info.Estudiantes[indiceEstudiante].matpla_estado;
                     }
 
-                    rootView2.Visibility = ViewStates.Visible;
+                    rootView.Visibility = ViewStates.Visible;
                     viewPromedio.Visibility = ViewStates.Visible;
 
                     if (!DetalleActivity.infoEvaluacion.InasistenciaDetallada)
                     {
                         ViewTextInas.Visibility = ViewStates.Visible;
                     }
-                    rootView2.RemoveAllViews();
-
-                    ViewGroup currentParent = (ViewGroup)rootView2.Parent;
+                    rootView.RemoveAllViews();
 
                     var columnas = new List<ColumnaEvaluacion>();
 
@@ -186,8 +184,8 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                         int ancho = AndroidUtils.PixelsToDp(this.Context, outMetrics.WidthPixels);
 
 
-                        var adapter = new EvaluacionesAdapter(info, columnas, rootView2, Activity, this, Activity.SupportFragmentManager, ancho);
-                        rootView2.SetAdapter(adapter);
+                        var adapter = new EvaluacionesAdapter(info, columnas, rootView, Activity, this, Activity.SupportFragmentManager, ancho);
+                        rootView.SetAdapter(adapter);
 
 
                         if (!DetalleActivity.infoEvaluacion.InasistenciaDetallada)
@@ -234,7 +232,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                     // means there is no grade.
                     if (promValue != null)
                     {
-                        if (promValue < (double?)info.NotaMinimaAprobacion)
+                        if (promValue < info.NotaMinimaAprobacion)
                         {
                             promedio.SetBackgroundResource(Resource.Drawable.round_corner_red);
                             promedio.SetTextColor(Resources.GetColor(Resource.Color.red));
@@ -267,8 +265,6 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
         /// </summary>
         public void CargarEstudianteNota(ConfiguracionEvaluacion info, int indiceEstudiante, int indiceColumna, View paramView, LinearLayout currentParent)
         {
-            var estudiante = info.Estudiantes[indiceEstudiante].per_codigoP;
-
             TextView nombre = paramView.FindViewById<TextView>(Resource.Id.nombre);
             // The adapter binds a grade inside a group to vNotaDetalle and a top-level one to
             // custom_notes_note.
@@ -280,7 +276,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
             if (dato.Valor != null)
             {
                 nota.Text = string.Format("{0:" + info.FormatoNotas.Replace("#", "0") + "}", dato.Valor);
-                if (Convert.ToDouble(dato.Valor) < (double?)info.NotaMinimaAprobacion)
+                if (Convert.ToDouble(dato.Valor) < info.NotaMinimaAprobacion)
                 {
                     nota.SetTextColor(Resources.GetColor(Resource.Color.red));
                 }
@@ -311,7 +307,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                 {
                     // The formatted text is parsed back into a number, so the format must produce
                     // something double.Parse can read in the current culture.
-                    if (double.Parse(textNota.Text) < (double?)info.NotaMinimaAprobacion)
+                    if (double.Parse(textNota.Text) < info.NotaMinimaAprobacion)
                     {
                         textNota.SetTextColor(Resources.GetColor(Resource.Color.red));
                     }
@@ -341,10 +337,10 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 
             var prom = string.Format("{0:" + info.FormatoAcumulados.Replace("#", "0") + "}", promedioValue);
 
-            this.promedio.Text = prom + "";
+            this.promedio.Text = prom;
             if (promedioValue != null)
             {
-                if (promedioValue < (double?)info.NotaMinimaAprobacion)
+                if (promedioValue < info.NotaMinimaAprobacion)
                 {
                     promedio.SetBackgroundResource(Resource.Drawable.round_corner_red);
                     promedio.SetTextColor(Resources.GetColor(Resource.Color.red));
