@@ -45,7 +45,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
 
         public EventHandler<Tuple<int, View>> EditNote;
 
-        public EvaluacionesAdapter (ConfiguracionEvaluacion info, List<ColumnaEvaluacion> columnas, RecyclerView rootView, Activity actividad, EvaluacionesFragmentTest fragment, FragmentManager managment, int widthScreen)
+        public EvaluacionesAdapter (ConfiguracionEvaluacion info, List<ColumnaEvaluacion> columnas, RecyclerView rootView, Activity actividad, EvaluacionesFragmentTest fragment, FragmentManager fragmentManager, int widthScreen)
         {
             this.info = info;
             this.columnas = columnas;
@@ -56,7 +56,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
             this.rootView = rootView;
             this.actividad = actividad;
             this.Fragmento = fragment;
-            this.fm = managment;
+            this.fm = fragmentManager;
             this.widthScreen = widthScreen;
         }
 
