@@ -29,18 +29,18 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		Button btn;
 		Button cerrar;
 		ProgressBar progress;
-		EvaluacionesFragmentTest fragmentObs;
+		EvaluacionesFragmentTest fragmentInas;
 		EvaluacionesService service;
 		View Parent;
 
 			
-		public EditInasistenciasDialog(ConfiguracionEvaluacion info, int indiceColumna, int indiceEstudiante, EvaluacionesFragmentTest adapter = null, View view = null)
+		public EditInasistenciasDialog(ConfiguracionEvaluacion info, int indiceColumna, int indiceEstudiante, EvaluacionesFragmentTest fragment = null, View view = null)
 		{
 			this.info = info;
 			this.indiceColumna = indiceColumna;
 			this.indiceEstudiante = indiceEstudiante;
 			this.service = new EvaluacionesService(JackApplication.AplentId);
-			this.fragmentObs = adapter;
+			this.fragmentInas = fragment;
 			this.Parent = view;
 		}
 
@@ -69,7 +69,6 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			ImageView clear = view.FindViewById<ImageView>(Resource.Id.editarNotvaBtnCleanCalificacion);
 			cerrar = view.FindViewById<Button>(Resource.Id.dialogBtnCancelar);
 
-			var boletin = info.Columnas[indiceColumna];
 			name.Text = "Inasistencias";
 			// Convert.ToString turns a null cell into an empty box.
 			txt.Text = Convert.ToString(info.Datos[indiceEstudiante][indiceColumna].Valor);
@@ -88,7 +87,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			txt.EditorAction += (sender, e) =>
 			{
 				//e.ActionId es el boton oprimido en el teclado
-				//ImeAction.Done es el enum del evento que quierp controlar
+				//ImeAction.Done es el enum del evento que quiero controlar
 				if (e.ActionId.Equals(global::Android.Views.InputMethods.ImeAction.Done))
 				{
 					Save();
@@ -161,8 +160,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							//Indices que se modificaron
 							foreach (List<object> indiceCamb in resultado.Item1)
 							{
-								int indEstFloating = Convert.ToInt32(indiceCamb[0]);
-								int indColFloating = Convert.ToInt32(indiceCamb[1]);
+								int indEst = Convert.ToInt32(indiceCamb[0]);
+								int indCol = Convert.ToInt32(indiceCamb[1]);
 								object valorNueva = indiceCamb[2];
 								// Whole numbers from the server arrive as Int64 and are stored as
 								// double, so the grid reads counts the same way as grades.
@@ -170,23 +169,23 @@ namespace DRAROLIO.Jack.Mobile.Droid
 								{
 									valorNueva = Convert.ToDouble(valorNueva);
 								}
-								info.Datos[indEstFloating][indColFloating].Valor = valorNueva;
+								info.Datos[indEst][indCol].Valor = valorNueva;
 								if (indiceCamb.Count > 3)
 								{
 									var valorEditable = indiceCamb[3];
 									if (valorEditable != null)
-										info.Datos[indEstFloating][indColFloating].Editable = (bool)valorEditable;
+										info.Datos[indEst][indCol].Editable = (bool)valorEditable;
 								}
 							}
 
 							// A change in absences can change each student's absence percentage,
 							// which the server sends back in Item2.
 							if(resultado.Item2!=null)
-							foreach (List<object> indiceCamba in resultado.Item2)
+							foreach (List<object> indiceCamb in resultado.Item2)
 							{
-								int indExt = Convert.ToInt32(indiceCamba[0]);
-								float value = Convert.ToSingle(indiceCamba[1]);
-								info.Estudiantes[indExt].matpla_porcentaje_inasistencia = value;
+								int indEst = Convert.ToInt32(indiceCamb[0]);
+								float value = Convert.ToSingle(indiceCamb[1]);
+								info.Estudiantes[indEst].matpla_porcentaje_inasistencia = value;
 							}
 
 							info.Datos[indiceEstudiante][indiceColumna].ActualizadoPor = info.Usuario;
@@ -201,7 +200,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 								if (detalle != null)
 									detalle.Update(info, "Inicial");
 								else
-									fragmentObs.CargarEstudianteInasistencia(info, indiceEstudiante, indiceColumna, Parent);
+									fragmentInas.CargarEstudianteInasistencia(info, indiceEstudiante, indiceColumna, Parent);
 							});
 						}
 					});

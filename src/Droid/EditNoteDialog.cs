@@ -73,10 +73,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			ImageView clear = view.FindViewById<ImageView>(Resource.Id.editarNotvaBtnCleanCalificacion);
 			cerrar = view.FindViewById<Button>(Resource.Id.dialogBtnCancelar);
 
-			var boletin = info.Columnas[indiceColumna];
+			var columna = info.Columnas[indiceColumna];
 			// Header row 1 holds titles for columns with an IdRelacion, row 0 for the rest; titles
 			// over 18 characters are cut to 18 plus "...".
-			var titulo = info.Encabezado[boletin.IdRelacion.HasValue ? 1 : 0].Celdas[indiceColumna].Titulo;
+			var titulo = info.Encabezado[columna.IdRelacion.HasValue ? 1 : 0].Celdas[indiceColumna].Titulo;
 			name.Text = titulo.Length > 18 ? titulo.Substring(0, 18) + "..." : titulo;
 			var value = info.Datos[indiceEstudiante][indiceColumna].Valor;
 			// Turning "#" into "0" in the grade format forces every digit to show, so with format
@@ -101,7 +101,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			txt.EditorAction += (sender, e) =>
 			{
 				//e.ActionId es el boton oprimido en el teclado
-				//ImeAction.Done es el enum del evento que quierp controlar
+				//ImeAction.Done es el enum del evento que quiero controlar
 				if (e.ActionId.Equals(global::Android.Views.InputMethods.ImeAction.Done))
 				{
 					Save();
@@ -185,8 +185,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							//Indices que se modificaron
 							foreach (List<object> indiceCamb in resultado.Item1)
 							{
-								int indEstFloating = Convert.ToInt32(indiceCamb[0]);
-								int indColFloating = Convert.ToInt32(indiceCamb[1]);
+								int indEst = Convert.ToInt32(indiceCamb[0]);
+								int indCol = Convert.ToInt32(indiceCamb[1]);
 								object valorNueva = indiceCamb[2];
 								// Whole numbers from the server come back as Int64, so they are
 								// turned into double to match how grades are kept in the grid.
@@ -194,25 +194,25 @@ namespace DRAROLIO.Jack.Mobile.Droid
 								{
 									valorNueva = Convert.ToDouble(valorNueva);
 								}
-								info.Datos[indEstFloating][indColFloating].Valor = valorNueva;
+								info.Datos[indEst][indCol].Valor = valorNueva;
 								// A fourth element is optional and, when it is not null, sets
 								// whether that cell can still be edited.
 								if (indiceCamb.Count > 3)
 								{
 									var valorEditable = indiceCamb[3];
 									if (valorEditable!=null)
-										info.Datos[indEstFloating][indColFloating].Editable = (bool)valorEditable;
+										info.Datos[indEst][indCol].Editable = (bool)valorEditable;
 								}
 							}
 
 							// Item2, when present, carries new absence percentages per student
 							// index, since one save may change them.
 							if(resultado.Item2!=null)
-							foreach (List<object> indiceCamba in resultado.Item2)
+							foreach (List<object> indiceCamb in resultado.Item2)
 							{
-								int indExt = Convert.ToInt32(indiceCamba[0]);
-								float value = Convert.ToSingle(indiceCamba[1]);
-								info.Estudiantes[indExt].matpla_porcentaje_inasistencia = value;
+								int indEst = Convert.ToInt32(indiceCamb[0]);
+								float value = Convert.ToSingle(indiceCamb[1]);
+								info.Estudiantes[indEst].matpla_porcentaje_inasistencia = value;
 							}
 
 							info.Datos[indiceEstudiante][indiceColumna].ActualizadoPor = info.Usuario;

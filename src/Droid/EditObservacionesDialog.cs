@@ -33,13 +33,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
 		View Parent;
 
 			
-		public EditObservacionesDialog(ConfiguracionEvaluacion info, int indiceColumna, int indiceEstudiante, EvaluacionesFragmentTest adapter = null, View view = null)
+		public EditObservacionesDialog(ConfiguracionEvaluacion info, int indiceColumna, int indiceEstudiante, EvaluacionesFragmentTest fragment = null, View view = null)
 		{
 			this.info = info;
 			this.indiceColumna = indiceColumna;
 			this.indiceEstudiante = indiceEstudiante;
 			this.service = new EvaluacionesService(JackApplication.AplentId);
-			this.fragmentObs = adapter;
+			this.fragmentObs = fragment;
 			this.Parent = view;
 		}
 
@@ -68,7 +68,6 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			ImageView clear = view.FindViewById<ImageView>(Resource.Id.editarNotvaBtnCleanCalificacion);
 			cerrar = view.FindViewById<Button>(Resource.Id.dialogBtnCancelar);
 
-			var boletin = info.Columnas[indiceColumna];
 			var titulo = info.Estudiantes[indiceEstudiante].per_nombre_completo;
 			// The student's full name is cut to 20 characters plus "..." so it fits the dialog
 			// header.
@@ -88,7 +87,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 			txt.EditorAction += (sender, e) =>
 			{
 				//e.ActionId es el boton oprimido en el teclado
-				//ImeAction.Done es el enum del evento que quierp controlar
+				//ImeAction.Done es el enum del evento que quiero controlar
 				if (e.ActionId.Equals(global::Android.Views.InputMethods.ImeAction.Done))
 				{
 					Save();
@@ -165,8 +164,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							//Indices que se modificaron
 							foreach (List<object> indiceCamb in resultado.Item1)
 							{
-								int indEstFloating = Convert.ToInt32(indiceCamb[0]);
-								int indColFloating = Convert.ToInt32(indiceCamb[1]);
+								int indEst = Convert.ToInt32(indiceCamb[0]);
+								int indCol = Convert.ToInt32(indiceCamb[1]);
 								object valorNueva = indiceCamb[2];
 								// Whole numbers returned by the server are Int64; they are stored
 								// as double so every grade cell keeps a single numeric type.
@@ -174,13 +173,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
 								{
 									valorNueva = Convert.ToDouble(valorNueva);
 								}
-								info.Datos[indEstFloating][indColFloating].Valor = valorNueva;
+								info.Datos[indEst][indCol].Valor = valorNueva;
 								if (indiceCamb.Count > 3)
 								{
 
 									var valorEditable = indiceCamb[3];
 									if(valorEditable!=null)
-										info.Datos[indEstFloating][indColFloating].Editable = (bool)valorEditable;
+										info.Datos[indEst][indCol].Editable = (bool)valorEditable;
 								}
 							}
 
@@ -189,15 +188,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							if(resultado.Item2!=null)
 							foreach (List<object> indiceCamb in resultado.Item2)
 							{
-								int indEstFloating = Convert.ToInt32(indiceCamb[0]);
+								int indEst = Convert.ToInt32(indiceCamb[0]);
 								float value = Convert.ToSingle(indiceCamb[1]);
-								info.Estudiantes[indEstFloating].matpla_porcentaje_inasistencia = value;
+								info.Estudiantes[indEst].matpla_porcentaje_inasistencia = value;
 							}
 
 							// The edited cell is marked with the current user and the device's
 							// local time on success only.
 							info.Datos[indiceEstudiante][indiceColumna].ActualizadoPor = info.Usuario;
-							info.Datos[indiceEstudiante][indiceColumna].FechaActualizacion = DateTime.Now; ;
+							info.Datos[indiceEstudiante][indiceColumna].FechaActualizacion = DateTime.Now;
 
 							// From the grades pager, which passes no tab, the pages are redrawn.
 							Activity.RunOnUiThread(() =>
