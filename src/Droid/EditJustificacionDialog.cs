@@ -90,9 +90,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
             this.msg = rootView.FindViewById<TextView>(Resource.Id.edit_observacion_count);
             this.btn = rootView.FindViewById<Button>(Resource.Id.edit_observacion_btn);
             this.progress = rootView.FindViewById<Android.Widget.ProgressBar>(Resource.Id.edit_observacion_progress);
-            // This local ImageView shadows the cerrar field: the field is the close button, while
-            // this view only clears the text.
-            var cerrar = rootView.FindViewById<ImageView>(Resource.Id.edit_justificacion_cancelar);
+            // The cerrar field is the close button, while this view only clears the text.
+            var limpiar = rootView.FindViewById<ImageView>(Resource.Id.edit_justificacion_cancelar);
             this.cerrar = rootView.FindViewById<Button>(Resource.Id.edit_observacion_cerrar_btn);
 
 
@@ -104,13 +103,11 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 
 
-            var columna = info.Columnas[indiceColumna];
             lbl.Text = "Justificación";
             // The cell value is read as a "flag|text" string; everything after the first '|' is
             // shown. With no '|' the box starts empty, and a non-string value fails the cast.
             var texto = ((string)info.Datos[indiceEstudiante][indiceColumna].Valor).Split(new[] { '|' }, 2);
-            var valor = texto.Length > 1 ? texto[1] : "";
-            this.txt.Text = valor;
+            this.txt.Text = texto.Length > 1 ? texto[1] : "";
             // Puts the cursor at the end of the existing text.
             this.txt.SetSelection(this.txt.Text.Length);
             Validate();
@@ -152,7 +149,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
 
             // Clears the text only; the dialog stays open.
-            cerrar.Click += (sender, e) =>
+            limpiar.Click += (sender, e) =>
             {
                 this.txt.Text = "";
             };
@@ -172,7 +169,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 // Without a window token there is no keyboard to hide.
                 if (btn.WindowToken != null)
                 {
-                    manager.HideSoftInputFromWindow(btn.WindowToken, 0);
+                    manager.HideSoftInputFromWindow(btn.WindowToken, HideSoftInputFlags.None);
                 }
 
                 // The buttons are hidden while the request runs so the same excuse cannot be sent
@@ -185,10 +182,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 // "true|", which is the format the dialog reads back.
                 var datos = new[] {
                     new[]{
-                        (object) indiceEstudiante,
-                        (object) indiceColumna,
+                        indiceEstudiante,
+                        indiceColumna,
                        info.Datos[this.indiceEstudiante][this.indiceColumna].Valor,
-                        (object)("true|" + txt.Text),
+                        "true|" + txt.Text,
                         info.Estudiantes[indiceEstudiante].matpla_consecutivoP
                     }};
 
