@@ -28,7 +28,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
         public int indiceEstudiante;
         public string MatriculaPlan;
         View detalleAsistencia;
-        RecyclerView rootViewAsistencia2;
+        RecyclerView rootViewAsistencia;
         TextView inasistenciasInasistencias;
         public bool estaCancelado;
 
@@ -44,11 +44,11 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
         public override Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             View view = inflater.Inflate(Resource.Layout.ev_FragmentDetail, container, false);
-            rootViewAsistencia2 = view.FindViewById<RecyclerView>(Resource.Id.notasRecycler);
+            rootViewAsistencia = view.FindViewById<RecyclerView>(Resource.Id.notasRecycler);
             inasistenciasInasistencias = view.FindViewById<TextView>(Resource.Id.inasistenciasInasistencias);
             detalleAsistencia = view.FindViewById(Resource.Id.detalleAsistencia);
             LinearLayoutManager linearLayoutManager = new LinearLayoutManager(Activity);
-            rootViewAsistencia2.SetLayoutManager(linearLayoutManager);
+            rootViewAsistencia.SetLayoutManager(linearLayoutManager);
             cargarVistaAsistencia();
             return view;
         }
@@ -119,7 +119,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                         // by 3 to get back to their index in Columnas and Datos.
                         var columnas = DetalleActivity.infoAsistencia.Columnas.Where(c => c.Tipo == "DetalleInasistencia" || c.Tipo == "AsistenciaJustificacion").ToList();
                         var adapter = new InasistenciasAdapter(DetalleActivity.infoAsistencia, columnas);
-                        rootViewAsistencia2.SetAdapter(adapter);
+                        rootViewAsistencia.SetAdapter(adapter);
                         // checkeado and esCancelar are shared by every switch on this screen.
                         // After the teacher declines a cancelling absence, the switch is set back
                         // to checked in code, and that raises one more CheckedChange; this pair
@@ -136,17 +136,17 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                                 int indiceColumna = e.Item1 + 3;
                                 View view = e.Item2;
                                 var switchs = (SwitchCompat)view.FindViewWithTag(indiceColumna);
-                                var isCheked = switchs.Checked;
+                                var isChecked = switchs.Checked;
                                 // Turning a switch on saves the value false, and no check is made.
                                 // Only turning it off, which marks an absence, asks the server
                                 // whether the course would be cancelled.
-                                if (isCheked && !esCancelar)
+                                if (isChecked && !esCancelar)
                                 {
-                                    ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isCheked);
+                                    ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isChecked);
                                 }
-                                else if(isCheked == true && esCancelar == false && checkeado == false)
+                                else if(isChecked == true && esCancelar == false && checkeado == false)
                                 {
-                                    ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isCheked);
+                                    ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isChecked);
                                 }
                                 else
                                 {
@@ -197,7 +197,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                                                     alerta.SetPositiveButton("Aceptar", (sender2, args) =>
                                                     {
                                                         estaCancelado = true;
-                                                        ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isCheked);
+                                                        ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isChecked);
                                                     });
                                                     alerta.SetNegativeButton("Cancelar", (sender2, args) =>
                                                     {
@@ -212,7 +212,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
                                                 }
                                                 else
                                                 {
-                                                    ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isCheked);
+                                                    ActualizarAsistencia(DetalleActivity.infoAsistencia, indiceColumna, indiceEstudiante, !isChecked);
                                                 }
                                             });
                                         });
@@ -505,7 +505,7 @@ namespace DRAROLIO.Jack.Mobile.Droid.Code.Evaluaciones.Tabs
         /// </summary>
         public void CargarEstudiante(ConfiguracionEvaluacion infoAsistencia, int indiceEstudiante, int indiceColumna, bool esJustificacion = false)
         {
-            View evAsisItem = rootViewAsistencia2.FindViewWithTag("vista" + indiceColumna);
+            View evAsisItem = rootViewAsistencia.FindViewWithTag("vista" + indiceColumna);
             var swAsis = evAsisItem.FindViewById<SwitchCompat>(Resource.Id.evSwitchAsis);
             var txtAsis = evAsisItem.FindViewById<TextView>(Resource.Id.evTextAsis);
             var vAsis = evAsisItem.FindViewById<View>(Resource.Id.evStateJust);
