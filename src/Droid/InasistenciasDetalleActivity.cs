@@ -75,14 +75,14 @@ namespace DRAROLIO.Jack.Mobile.Droid
         /// </summary>
         public void UpdateActiveFragments()
         {
-            // Ayacentes
+            // Adyacentes
             InasistenciasDetalleFragment f = (InasistenciasDetalleFragment)SupportFragmentManager.FindFragmentByTag("android:switcher:" + Resource.Id.viewpagerInasitencias + ":" + (viewPager.CurrentItem - 1));
             InasistenciasDetalleFragment f1 = (InasistenciasDetalleFragment)SupportFragmentManager.FindFragmentByTag("android:switcher:" + Resource.Id.viewpagerInasitencias + ":" + (viewPager.CurrentItem + 1));
 
             if (f != null)
-                f.Update2();
+                f.UpdateEstudiante();
             if (f1 != null)
-                f1.Update2();
+                f1.UpdateEstudiante();
         }
 
         protected override void OnCreate(Bundle savedInstanceState)

@@ -23,7 +23,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
     public class InasistenciasDetalleFragment : Android.Support.V4.App.Fragment
     {        
         private int indiceHorario;        
-        private RecyclerView rootViewAsistencia2;
+        private RecyclerView rootViewAsistencia;
         private TextView inasistencias;
         private TextView mensaje;
         private View detalleAsistencia;
@@ -57,7 +57,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             indiceHorario = Arguments.GetInt("index", 0);
 
             spinner = rootView.FindViewById<Spinner>(Resource.Id.spinnerCurso);           
-            rootViewAsistencia2 = rootView.FindViewById<RecyclerView>(Resource.Id.rvDetalleInasistencias);
+            rootViewAsistencia = rootView.FindViewById<RecyclerView>(Resource.Id.rvDetalleInasistencias);
             inasistencias = rootView.FindViewById<TextView>(Resource.Id.textViewDetalleInasistencia);
             detalleAsistencia = rootView.FindViewById(Resource.Id.detalleInasistencia);
             mensaje = rootView.FindViewById<TextView>(Resource.Id.labelMessage);
@@ -65,7 +65,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             mainContainer = rootView.FindViewById<ScrollView>(Resource.Id.scrollViewContainer);
 
             var llm = new NoScrollLinearLayoutManager(Activity);
-            rootViewAsistencia2.SetLayoutManager(llm);
+            rootViewAsistencia.SetLayoutManager(llm);
 
             CargarAsistencia();
 
@@ -77,7 +77,6 @@ namespace DRAROLIO.Jack.Mobile.Droid
             spinner.Adapter = new CursosSpinnerAdapter(Activity, DetalleActivity.horarios);
 
             spinner.SetSelection(indiceHorario);
-            int id = (int)spinner.SelectedItemPosition;
 
             // Every load runs this again, so the handler is taken off before it is added.
             spinner.ItemSelected -= spinner_ItemSelected;
@@ -124,7 +123,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         /// Redraws the current student row from the activity's shared state without going back to
         /// the service.
         /// </summary>
-        public void Update2()
+        public void UpdateEstudiante()
         {
             this.CargarEstudiante(DetalleActivity.infoAsistencia, DetalleActivity.indiceEstudiante, DetalleActivity.indiceColumna);
         }
@@ -193,7 +192,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                             this.Activity.RunOnUiThread(
                                 () =>
                                 {
-                                    rootViewAsistencia2.SetAdapter(adapter);
+                                    rootViewAsistencia.SetAdapter(adapter);
                                 }
                             );
                             // checkeado and esCancelar are captured by every handler below. When
@@ -209,17 +208,17 @@ namespace DRAROLIO.Jack.Mobile.Droid
                                     int indiceEstudiante = e.Item1;
                                     View item = e.Item2;
                                     SwitchCompat switchs = (SwitchCompat)item.FindViewWithTag(indiceEstudiante);
-                                    bool isCheked = switchs.Checked;
+                                    bool isChecked = switchs.Checked;
                                     // Marking a student present saves directly; only marking an
                                     // absence needs the enrolment-loss check.
-                                    if (isCheked && !esCancelar)
+                                    if (isChecked && !esCancelar)
                                     {
                                         // The adapter switch means present when checked, while the
                                         // saved value is the absence flag, so the value is
                                         // inverted. A present mark never cancels, whatever an
                                         // earlier declined check left in estaCancelado.
                                         estaCancelado = false;
-                                        ActualizarAsistencia(info, indexHorario, indiceEstudiante, !isCheked);
+                                        ActualizarAsistencia(info, indexHorario, indiceEstudiante, !isChecked);
                                         return;
                                     }
 
@@ -264,7 +263,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                                                                this.progressBar.Visibility = ViewStates.Visible;
                                                                // Hiding the list while saving keeps the student
                                                                // from being toggled again before the reload.
-                                                               ActualizarAsistencia(info, indexHorario, indiceEstudiante, !isCheked);
+                                                               ActualizarAsistencia(info, indexHorario, indiceEstudiante, !isChecked);
 
                                                            });
                                                            alert.SetNegativeButton("Cancelar", (sender2, args) =>
@@ -280,7 +279,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                                                            alert.Show();
                                                        }
                                                        else
-                                                           ActualizarAsistencia(info, indexHorario, indiceEstudiante, !isCheked);
+                                                           ActualizarAsistencia(info, indexHorario, indiceEstudiante, !isChecked);
                                                    }
                                                );
                                            }
@@ -427,13 +426,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         {
                             int ii = Convert.ToInt32(fila[0]);
                             int jj = Convert.ToInt32(fila[1]);
-                            object aa = fila[2];
+                            object valorNuevo = fila[2];
                             // Whole numbers from the JSON come back as Int64 and are turned to
                             // double, so numeric cells all hold one type.
-                            if (aa is System.Int64)
-                                aa = Convert.ToDouble(aa);
+                            if (valorNuevo is System.Int64)
+                                valorNuevo = Convert.ToDouble(valorNuevo);
 
-                            info.Datos[ii][jj].Valor = aa;
+                            info.Datos[ii][jj].Valor = valorNuevo;
                             // Rows carry a fourth item only when the cell's editable state
                             // changed.
                             if (fila.Count > 3) // El editable alguna vez se modificó de estado
@@ -461,7 +460,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         // matpla_estado "3" marks a cancelled enrolment; CargarEstudiante then
                         // hides the switch and shows "Cancelado por inasistencia".
                         if (estaCancelado)
-                            info.Estudiantes[indiceEstudiante].matpla_estado = Convert.ToChar("3");
+                            info.Estudiantes[indiceEstudiante].matpla_estado = '3';
                     }
 
                     this.Activity.RunOnUiThread(
@@ -491,7 +490,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         {
             var actualizaciones = new object[][]
             {
-                new object[]{ indiceEstudiante, indiceColumna, info.Datos[indiceEstudiante][indiceColumna].Valor, "true"+"|", info.Estudiantes[indiceEstudiante].matpla_consecutivoP }
+                new object[]{ indiceEstudiante, indiceColumna, info.Datos[indiceEstudiante][indiceColumna].Valor, "true|", info.Estudiantes[indiceEstudiante].matpla_consecutivoP }
             };
             EvaluacionesService servicio = new EvaluacionesService(JackApplication.AplentId);
             servicio.Guardar(actualizaciones, info.plaaca_consecutivoP, "Asistencia", info.IdSesion)
@@ -524,11 +523,11 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         {
                             int ii = Convert.ToInt32(fila[0]);
                             int jj = Convert.ToInt32(fila[1]);
-                            object aa = fila[2];
-                            if (aa is System.Int64)
-                                aa = Convert.ToDouble(aa);
+                            object valorNuevo = fila[2];
+                            if (valorNuevo is System.Int64)
+                                valorNuevo = Convert.ToDouble(valorNuevo);
 
-                            info.Datos[ii][jj].Valor = aa;
+                            info.Datos[ii][jj].Valor = valorNuevo;
                             if (fila.Count > 3) // El editable alguna vez se modificó de estado
                             {
                                 object edit = fila[3];
@@ -550,7 +549,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         info.Datos[indiceEstudiante][indiceColumna].FechaActualizacion = DateTime.Now;
 
                         if (estaCancelado)
-                            info.Estudiantes[indiceEstudiante].matpla_estado = Convert.ToChar("3");
+                            info.Estudiantes[indiceEstudiante].matpla_estado = '3';
                     }
 
                     this.Activity.RunOnUiThread(
@@ -578,9 +577,9 @@ namespace DRAROLIO.Jack.Mobile.Droid
         {
             string key = infoAsistencia.Estudiantes[indiceEstudiante].per_codigoP;
 
-            View item = (View)rootViewAsistencia2.FindViewWithTag(key);
-            TextView indice = (TextView)item.FindViewById<TextView>(Resource.Id.tvIndiceEstudianteDetalleInasistencia);
-            SwitchCompat switchs = (SwitchCompat)item.FindViewById<SwitchCompat>(Resource.Id.swAsistenciaDetalleInasistencia);
+            View item = rootViewAsistencia.FindViewWithTag(key);
+            TextView indice = item.FindViewById<TextView>(Resource.Id.tvIndiceEstudianteDetalleInasistencia);
+            SwitchCompat switchs = item.FindViewById<SwitchCompat>(Resource.Id.swAsistenciaDetalleInasistencia);
             TextView nombreEstudiante = item.FindViewById<TextView>(Resource.Id.tvNombreEstudianteDetalleInasistencia);
             TextView asistencia = item.FindViewById<TextView>(Resource.Id.tvEstadoAsistenciaDetalleInasistencia);
             View containerMotivo = item.FindViewById<View>(Resource.Id.containerMotivoInasistenciaDetalle);
@@ -590,15 +589,15 @@ namespace DRAROLIO.Jack.Mobile.Droid
             TextView agregarMotivo = item.FindViewById<TextView>(Resource.Id.tvAgregarMotivoInasistencia);
             agregarMotivo.PaintFlags = agregarMotivo.PaintFlags | Android.Graphics.PaintFlags.UnderlineText;
 
-            DatoEvaluacion info = infoAsistencia.Datos[indiceEstudiante][indiceColumna];
+            DatoEvaluacion datoAsistencia = infoAsistencia.Datos[indiceEstudiante][indiceColumna];
 
             item.Tag = key;
             // Column 0 of each data row holds the number shown beside the student.
             indice.Text = infoAsistencia.Datos[indiceEstudiante][0].Valor.ToString();
 
-            object dato = info.Valor;
+            object dato = datoAsistencia.Valor;
 
-            bool idAsistencia = true;
+            bool asistio = true;
 
             if (dato != null)
             {
@@ -606,16 +605,16 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 // example "true|Cita médica" means absent with a reason.
                 if (infoAsistencia.Columnas[indiceColumna].Tipo == "DetalleInasistencia")
                 {
-                    idAsistencia = !(bool)dato;
+                    asistio = !(bool)dato;
                 }
                 else
                 {
-                    string[] cnn = dato.ToString().Split(new[] { '|' }, 2);
-                    // A stored value without a bar makes cnn[1] throw, so the text must contain
+                    string[] partes = dato.ToString().Split(new[] { '|' }, 2);
+                    // A stored value without a bar makes partes[1] throw, so the text must contain
                     // one.
-                    idAsistencia = !Boolean.Parse(cnn[0]);
-                    string motivo = cnn[1];
-                    if (!idAsistencia)
+                    asistio = !Boolean.Parse(partes[0]);
+                    string motivo = partes[1];
+                    if (!asistio)
                     {
                         if (!String.IsNullOrEmpty(motivo))
                         {
@@ -644,13 +643,13 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 }
             }
 
-            asistencia.Text = idAsistencia ? "Asistió" : "No asistió";
-            asistencia.SetTextColor(Resources.GetColor(idAsistencia ? Resource.Color.colorAsistenciaSi : Resource.Color.colorAsistenciaNo));
+            asistencia.Text = asistio ? "Asistió" : "No asistió";
+            asistencia.SetTextColor(Resources.GetColor(asistio ? Resource.Color.colorAsistenciaSi : Resource.Color.colorAsistenciaNo));
 
-            switchs.ThumbDrawable.SetColorFilter(Resources.GetColor(idAsistencia ? Resource.Color.colorAsistenciaSi : Resource.Color.colorAsistenciaNo), Android.Graphics.PorterDuff.Mode.Multiply);
+            switchs.ThumbDrawable.SetColorFilter(Resources.GetColor(asistio ? Resource.Color.colorAsistenciaSi : Resource.Color.colorAsistenciaNo), Android.Graphics.PorterDuff.Mode.Multiply);
 
             // Cancelled enrolments lock the row whatever attendance value was drawn above.
-            if (infoAsistencia.Estudiantes[indiceEstudiante].matpla_estado == Convert.ToChar("3"))
+            if (infoAsistencia.Estudiantes[indiceEstudiante].matpla_estado == '3')
             {
                 switchs.Visibility = ViewStates.Gone;
                 menuMotivo.Visibility = ViewStates.Gone;
