@@ -177,8 +177,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         encabezadoTitulo.SetSpan(new ForegroundColorSpan(Resources.GetColor(Resource.Color.jack_green_dark)), 0, encabezadoTitulo.Length(), SpanTypes.ExclusiveExclusive);
                         // rootLayout is the open group header here, so this finds that header's
                         // fNota and appends the average's title to it.
-                        var parentLayout = rootLayout.FindViewById<TextView>(Resource.Id.fNota);
-                        parentLayout.Append(encabezadoTitulo);
+                        var tituloGrupo = rootLayout.FindViewById<TextView>(Resource.Id.fNota);
+                        tituloGrupo.Append(encabezadoTitulo);
 
                         var evaluacionPromedio = rootLayout.FindViewById<TextView>(Resource.Id.promedio);
                         // Every '#' in FormatoNotas becomes '0' so digits are always printed:
@@ -229,7 +229,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         }
 
                         var notaLayout = Activity.LayoutInflater.Inflate(Resource.Layout.EvaluacionDetalleNotaTemplate, rootLayout, false);
-                        var nFace = notaLayout.FindViewById<TextView>(Resource.Id.fNota);
+                        var tituloNota = notaLayout.FindViewById<TextView>(Resource.Id.fNota);
                         TextView vNota = notaLayout.FindViewById<TextView>(Resource.Id.vNota);
                         TextView auditoria = notaLayout.FindViewById<TextView>(Resource.Id.auditoria);
 
@@ -250,17 +250,17 @@ namespace DRAROLIO.Jack.Mobile.Droid
 
                         if (!existePadre)
                         {
-                            nFace.SetTypeface(null, TypefaceStyle.Bold);
+                            tituloNota.SetTypeface(null, TypefaceStyle.Bold);
                             vNota.SetTypeface(null, TypefaceStyle.Bold);
                         }
 
                         // Grouped grades take their title from header row 1, and top-level grades
                         // from row 0. The last header row is always appended in green.
-                        nFace.Text = info.Encabezado[existePadre ? 1 : 0].Celdas[i].Titulo + " ";
+                        tituloNota.Text = info.Encabezado[existePadre ? 1 : 0].Celdas[i].Titulo + " ";
 
                         var encabezado = new SpannableString(info.Encabezado.Last().Celdas[i].Titulo);
                         encabezado.SetSpan(new ForegroundColorSpan(Resources.GetColor(Resource.Color.jack_green_dark)), 0, encabezado.Length(), SpanTypes.ExclusiveExclusive);
-                        nFace.Append(encabezado);
+                        tituloNota.Append(encabezado);
 
                         if (datoNota.Valor != null)
                         {
@@ -310,8 +310,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
             // failure, infoAsistencia stays null, so the next call fetches again.
             if (DetalleActivity.infoAsistencia == null)
             {
-                var c = new EvaluacionesService(JackApplication.AplentId);
-                c.GetTablaEvaluacion(DetalleActivity.info.plaaca_consecutivoP, "Asistencia", DetalleActivity.info.IdSesion).ContinueWith((t) =>
+                var service = new EvaluacionesService(JackApplication.AplentId);
+                service.GetTablaEvaluacion(DetalleActivity.info.plaaca_consecutivoP, "Asistencia", DetalleActivity.info.IdSesion).ContinueWith((t) =>
                 {
                     if (t.Exception != null)
                     {
@@ -465,7 +465,6 @@ namespace DRAROLIO.Jack.Mobile.Droid
                             
                             break;
                         case "InasistenciasAcumuladas":
-                            var datoInasistencia = info.Datos[indiceEstudiante][i];
                             // This refreshes the absence total shown in the attendance view.
                             inasistenciasInasistencias.Text = info.Datos[indiceEstudiante][i].Valor.ToString();
 
@@ -489,8 +488,8 @@ namespace DRAROLIO.Jack.Mobile.Droid
                 }
             };
 
-            var e = new EvaluacionesService(JackApplication.AplentId);
-            e.Guardar(cambios, info.plaaca_consecutivoP, "Asistencia", info.IdSesion).ContinueWith((t) =>
+            var service = new EvaluacionesService(JackApplication.AplentId);
+            service.Guardar(cambios, info.plaaca_consecutivoP, "Asistencia", info.IdSesion).ContinueWith((t) =>
             {
                 if (t.Exception != null)
                 {
@@ -504,7 +503,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                     ActualizacionesEvaluacion data = t.Result;
                     foreach (List<object> data2 in data.Item1)
                     {
-                        int ind_ext = Convert.ToInt32(data2[0]);
+                        int ind_est = Convert.ToInt32(data2[0]);
                         int ind_col = Convert.ToInt32(data2[1]);
                         object valor2 = data2[2];
                         // Numbers may arrive as long. They are converted to double because grade
@@ -513,7 +512,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         if (valor2 is long)
                             valor2 = Convert.ToDouble(valor2);
 
-                        info.Datos[ind_ext][ind_col].Valor = valor2;
+                        info.Datos[ind_est][ind_col].Valor = valor2;
 
                         // The fourth element is optional; when present and non-null, it updates
                         // whether the cell stays editable.
@@ -521,7 +520,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         {
                             object editable = data2[3];
                             if (editable != null)
-                                info.Datos[ind_ext][ind_col].Editable = (bool)editable;
+                                info.Datos[ind_est][ind_col].Editable = (bool)editable;
                         }
                     }
 
@@ -532,10 +531,10 @@ namespace DRAROLIO.Jack.Mobile.Droid
                         // absence percentage.
                         foreach (List<object> data2 in data.Item2)
                         {
-                            int ind_ext = Convert.ToInt32(data2[0]);
+                            int ind_est = Convert.ToInt32(data2[0]);
                             float porcentajeInasistencia = Convert.ToSingle(data2[1]);
 
-                            info.Estudiantes[ind_ext].matpla_porcentaje_inasistencia = porcentajeInasistencia;
+                            info.Estudiantes[ind_est].matpla_porcentaje_inasistencia = porcentajeInasistencia;
                         }
                     }
 
