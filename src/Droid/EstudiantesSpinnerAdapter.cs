@@ -74,7 +74,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
             {
                 // genero holds a character code, so only 'F' (70) selects the female avatar; any
                 // other value, including unset, gets the male one.
-                int drawable = lista[position].genero == (int)'F' ? Resource.Drawable.incognito_icon_female : Resource.Drawable.incognito_icon_male;
+                int drawable = lista[position].genero == 'F' ? Resource.Drawable.incognito_icon_female : Resource.Drawable.incognito_icon_male;
                 var callback = new PicassoCallback (contactImage);
                 callback.LoadAgain = () => 
                         JackApplication.PicassoInstance.Load (drawable)

@@ -98,7 +98,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
         /// </summary>
         void MostrarTab(int posicion)
         {
-            Android.Support.V4.App.Fragment fragment = posicion == 0 ? (Android.Support.V4.App.Fragment)new EvaluacionesFragmentTest() : new InasistenciasFragment();
+            Android.Support.V4.App.Fragment fragment = posicion == 0 ? new EvaluacionesFragmentTest() : new InasistenciasFragment();
             SupportFragmentManager.BeginTransaction().Replace(Resource.Id.container, fragment).Commit();
         }
 
