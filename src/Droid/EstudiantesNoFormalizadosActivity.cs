@@ -77,7 +77,7 @@ namespace DRAROLIO.Jack.Mobile.Droid
 							var info = t.Result;
 							RunOnUiThread(() =>
 							{
-								//Por cada estuduainte lo añade a la vista
+								//Por cada estudiante lo añade a la vista
     							foreach (var est in info)
     							{
     								View view = LayoutInflater.Inflate(Resource.Layout.item_estudiante_no_formalizado, rootView, false);
